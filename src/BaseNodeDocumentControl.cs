@@ -1059,7 +1059,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 BaseNodeViewModel baseNodeViewModel = listboxItem.DataContext as BaseNodeViewModel;
                 if (baseNodeViewModel != null)
                 {
-                    // Return declarations can be dragged only when their data type is not Null.
+                    // Return declarations can be dragged only when their data type is not Void.
                     // Other nodes follow IsRemovable.
                     if ((baseNodeViewModel.OwnedBaseNode as ReturnDeclaration) == null)
                     {
@@ -1067,7 +1067,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     }
                     else
                     {
-                        return ((baseNodeViewModel.OwnedBaseNode as ReturnDeclaration).DataType != RealTimeSequenceDefinitionApi.DataType.Null);
+                        return ((baseNodeViewModel.OwnedBaseNode as ReturnDeclaration).DataType != Data.DataType.Void);
                     }
                 }
             }

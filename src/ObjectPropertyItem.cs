@@ -44,6 +44,12 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
             if (this.propertyInfo != null)
             {
+                // Changes the owner raises for this property refresh Value; Dispose unhooks it.
+                if (owningObject is INotifyPropertyChanged)
+                {
+                    (owningObject as INotifyPropertyChanged).PropertyChanged += ContainedObject_PropertyChanged;
+                }
+
                 // Booleans and enums get a fixed list of options for a drop-down. Every other type
                 // leaves valueOptions null, so ValueOptions returns null unless SetValueOptions
                 // supplies a list later.

@@ -263,6 +263,22 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             }
         }
 
+        public void ItemPaletteReplaceCommandExecuted(object sender, ExecutedRoutedEventArgs e)
+        {
+            // As the return value's replace does, each selected declaration takes the chosen
+            // type's default value (its own copy) and keeps its name.
+            AbstractDeclaration replacement = e.Parameter as AbstractDeclaration;
+            foreach (BaseNodeViewModel node in this.SelectedNodes)
+            {
+                if (replacement != null && node.OwnedBaseNode is AbstractDeclaration)
+                {
+                    (node.OwnedBaseNode as AbstractDeclaration).DefaultValue = ((AbstractDeclaration)replacement.Clone()).DefaultValue;
+                    node.RaiseDerivedPropertyChanges("OwnedNode");
+                    node.ForceRefreshObjectPropertyList();
+                }
+            }
+        }
+
         public void ItemPaletteReplaceCommandCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             // With no Document, CanExecute is not assigned and keeps its default of false.

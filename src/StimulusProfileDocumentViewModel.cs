@@ -40,6 +40,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         private bool showResults;
 
         /// <summary>
+        /// Set by Run Single Step: the next finished step pauses the run.
+        /// </summary>
+        internal bool PauseAfterNextStep { get; set; }
+
+        /// <summary>
         /// Initializes a new instance of the StimulusProfileDocumentViewModel class.
         /// </summary>
         public StimulusProfileDocumentViewModel()
@@ -367,6 +372,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             // One row is appended per progress report, so the list grows by one row per reported
             // step.
             this.exectionResultsFull.Add(new ExecutionResultViewModel(e.LastStep, e.LastStepResultQualifier, e.LastStepResult, e.ProgressPercentage));
+            if (this.PauseAfterNextStep && this.ExecutionStatus == StepExecutionState.Running)
+            {
+                this.PauseAfterNextStep = false;
+                this.Pause();
+            }
         }
 
         private void ExecuteCompleted(object sender, ExecuteCompletedEventArgs e)

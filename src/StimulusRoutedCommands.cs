@@ -453,5 +453,197 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         /// The <see cref="RoutedUICommand"/>
         /// </summary>
         private static RoutedUICommand insertChannel;
+
+        /// <summary>
+        /// Represents the open containing folder command.
+        /// </summary>
+        public static RoutedUICommand OpenContainingFolder
+        {
+            get
+            {
+                if (openContainingFolderCommand == null)
+                {
+                    openContainingFolderCommand = new RoutedUICommand(
+                        "OpenContainingFolder",
+                        "OpenContainingFolder",
+                        typeof(StimulusRoutedCommands));
+                }
+
+                return openContainingFolderCommand;
+            }
+        }
+
+        /// <summary>
+        /// The <see cref="RoutedUICommand"/>
+        /// </summary>
+        private static RoutedUICommand openContainingFolderCommand;
+
+        /// <summary>
+        /// Represents the close all but this document command.
+        /// </summary>
+        public static RoutedUICommand CloseAllButThisDocument
+        {
+            get
+            {
+                if (closeAllButThisDocumentCommand == null)
+                {
+                    closeAllButThisDocumentCommand = new RoutedUICommand(
+                        "CloseAllButThisDocument",
+                        "CloseAllButThisDocument",
+                        typeof(StimulusRoutedCommands));
+                }
+
+                return closeAllButThisDocumentCommand;
+            }
+        }
+
+        /// <summary>
+        /// The <see cref="RoutedUICommand"/>
+        /// </summary>
+        private static RoutedUICommand closeAllButThisDocumentCommand;
+
+        /// <summary>
+        /// Represents the copy full path command.
+        /// </summary>
+        public static RoutedUICommand CopyFullPath
+        {
+            get
+            {
+                if (copyFullPathCommand == null)
+                {
+                    copyFullPathCommand = new RoutedUICommand(
+                        "CopyFullPath",
+                        "CopyFullPath",
+                        typeof(StimulusRoutedCommands));
+                }
+
+                return copyFullPathCommand;
+            }
+        }
+
+        /// <summary>
+        /// The <see cref="RoutedUICommand"/>
+        /// </summary>
+        private static RoutedUICommand copyFullPathCommand;
+
+        /// <summary>
+        /// Represents the close application command.
+        /// </summary>
+        public static RoutedUICommand CloseApp
+        {
+            get
+            {
+                if (closeAppCommand == null)
+                {
+                    closeAppCommand = new RoutedUICommand(
+                        "CloseApp",
+                        "CloseApp",
+                        typeof(StimulusRoutedCommands));
+                }
+
+                return closeAppCommand;
+            }
+        }
+
+        /// <summary>
+        /// The <see cref="RoutedUICommand"/>
+        /// </summary>
+        private static RoutedUICommand closeAppCommand;
+
+        /// <summary>
+        /// Represents the save all command.
+        /// </summary>
+        public static RoutedUICommand SaveAll
+        {
+            get
+            {
+                if (saveAllCommand == null)
+                {
+                    saveAllCommand = new RoutedUICommand(
+                        "SaveAll",
+                        "SaveAll",
+                        typeof(StimulusRoutedCommands));
+                }
+
+                return saveAllCommand;
+            }
+        }
+
+        /// <summary>
+        /// The <see cref="RoutedUICommand"/>
+        /// </summary>
+        private static RoutedUICommand saveAllCommand;
+
+        /// <summary>
+        /// Represents the close all documents command.
+        /// </summary>
+        public static RoutedUICommand CloseAllDocuments
+        {
+            get
+            {
+                if (closeAllDocumentsCommand == null)
+                {
+                    closeAllDocumentsCommand = new RoutedUICommand(
+                        "CloseAllDocuments",
+                        "CloseAllDocuments",
+                        typeof(StimulusRoutedCommands));
+                }
+
+                return closeAllDocumentsCommand;
+            }
+        }
+
+        /// <summary>
+        /// The <see cref="RoutedUICommand"/>
+        /// </summary>
+        private static RoutedUICommand closeAllDocumentsCommand;
+
+        /// <summary>
+        /// Represents the launch options command.
+        /// </summary>
+        public static RoutedUICommand LaunchOptions
+        {
+            get
+            {
+                if (launchOptionsCommand == null)
+                {
+                    launchOptionsCommand = new RoutedUICommand(
+                        "LaunchOptions",
+                        "LaunchOptions",
+                        typeof(StimulusRoutedCommands));
+                }
+
+                return launchOptionsCommand;
+            }
+        }
+
+        /// <summary>
+        /// The <see cref="RoutedUICommand"/>
+        /// </summary>
+        private static RoutedUICommand launchOptionsCommand;
+
+        /// <summary>
+        /// Represents the about command.
+        /// </summary>
+        public static RoutedUICommand About
+        {
+            get
+            {
+                if (aboutCommand == null)
+                {
+                    aboutCommand = new RoutedUICommand(
+                        "About",
+                        "About",
+                        typeof(StimulusRoutedCommands));
+                }
+
+                return aboutCommand;
+            }
+        }
+
+        /// <summary>
+        /// The <see cref="RoutedUICommand"/>
+        /// </summary>
+        private static RoutedUICommand aboutCommand;
     }
 }

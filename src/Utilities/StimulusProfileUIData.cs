@@ -465,11 +465,12 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
             return false;
         }
 
-        public void RunCommandExecuted()
+        public void RunCommandExecuted(bool singleStep = false)
         {
             StimulusProfileDocumentViewModel stimulusProfileDocument = this.CurrentDocument as StimulusProfileDocumentViewModel;
             if (stimulusProfileDocument != null)
             {
+                stimulusProfileDocument.PauseAfterNextStep = singleStep;
                 // Completed, Running and Stopping are ignored here. Paused resumes without
                 // compiling again.
                 if (stimulusProfileDocument.ExecutionStatus == StepExecutionState.Inactive ||
@@ -600,6 +601,8 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
 
         public void RunSingleStepCommandExecuted()
         {
+            // Runs as Run does; the document pauses again once the next step has finished.
+            this.RunCommandExecuted(true);
         }
 
         public bool PauseCommandCanExecute()
@@ -699,6 +702,14 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
 
         public void LaunchOptionsCommandExecuted()
         {
+            // The editor is already open, so only the MainWindow choice opens a window.
+            StartUpOption startUpOption = new StartUpOption();
+            startUpOption.Owner = Application.Current.MainWindow;
+            startUpOption.ShowDialog();
+            if (startUpOption.selection == "MainWindow.xaml")
+            {
+                new MainWindow().Show();
+            }
         }
 
         public bool CloseAllButThisDocumentCommandCanExecute()
@@ -1537,10 +1548,10 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
                     }
                     else
                     {
-                        // Any document that is not a profile is cast as a sequence document.
-                        // Another document type would give null here and throw, which the catch
-                        // below turns into canExecute = false.
-                        RTS.RealTimeSequence realTimeSeq = ((firstDoc as StimulusDocumentViewModel).OwnedBaseNode as RTS.RealTimeSequence);
+                        // Any other document is a sequence: its copy in loadedSequences is
+                        // compiled, found by the key GetAllSequencesFromLoadedDocuments gave it
+                        // (path, or display name when unsaved), so an unsaved sequence has a key.
+                        RTS.RealTimeSequence realTimeSeq = loadedSequences[string.IsNullOrEmpty(firstDoc.DocumentFilePath) ? firstDoc.DisplayName : firstDoc.DocumentFilePath];
                         this.InternalCompileSequence(realTimeSeq, loadedSequences, ref allDocumentsToBeCompiled);
                     }
                 }
