@@ -80,7 +80,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             // if the user has imported a lot of channels and has settled on a large naming approach
 
 
-            name = Utilities.ConvertToValidIdentifier(name);
+            name = RealTimeSequenceDefinitionApi.Utilities.ConvertToValidIdentifier(name);
 
             // Unused.
             string preFix;

@@ -379,7 +379,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 else if (Path.GetExtension(fullFilePath) == Constants.csvFileExtension)
                 {
                     Exception ex;
-                    isValid = Utilities.IsValidSequenceFile(fullFilePath, out ex, false);
+                    isValid = RealTimeSequenceDefinitionApi.Utilities.IsValidSequenceFile(fullFilePath, out ex, false);
                 }
             }
             catch
@@ -524,7 +524,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             {
                 // The file name is turned into a valid identifier for the Reference. The full path
                 // is kept as its target.
-                var refName = Utilities.ConvertToValidIdentifier(Path.GetFileNameWithoutExtension(item));
+                var refName = RealTimeSequenceDefinitionApi.Utilities.ConvertToValidIdentifier(Path.GetFileNameWithoutExtension(item));
                 dataObject.SetData(typeof(BaseNode), new Reference(refName, item));
             }
         }

@@ -247,7 +247,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 foreach (string fileName in fileDialog.FileNames)
                 {
                     // Set default alias name as file name without path and extension.
-                    string sequenceAlias = FindUnusedSequenceAlias(Utilities.ConvertToValidIdentifier(Path.GetFileNameWithoutExtension(fileName)));
+                    string sequenceAlias = FindUnusedSequenceAlias(RealTimeSequenceDefinitionApi.Utilities.ConvertToValidIdentifier(Path.GetFileNameWithoutExtension(fileName)));
 
                     // An empty alias throws out of the command. References already added for
                     // earlier files in the same selection stay in place.

@@ -301,7 +301,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         /// </summary>
         List<ExpressionTokenPair> ParseExpression()
         {
-            List<KeyValuePair<string, string>> tokens = Utilities.ParseExpression(UI_Keyword.Text);
+            List<KeyValuePair<string, string>> tokens = RealTimeSequenceDefinitionApi.Utilities.ParseExpression(UI_Keyword.Text);
             List<ExpressionTokenPair> result = new List<ExpressionTokenPair>();
 
             foreach (KeyValuePair<string, string> token in tokens)

@@ -74,7 +74,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
         private void PopulateVSenseContent()
         {
-            foreach (string opName in Utilities.KeywordList())
+            foreach (string opName in RealTimeSequenceDefinitionApi.Utilities.KeywordList())
             {
                 string[] argTypes;
                 DataValue[][] argRange;
