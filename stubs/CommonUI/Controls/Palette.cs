@@ -137,11 +137,11 @@ namespace NationalInstruments.VeriStand.CommonUI
             }
         }
 
-        // A path of display names, one folder level per separator; throws when a part is missing.
-        public AbstractPaletteBase GetChildItem(string path)
+        // A path of display names, one folder level each (empty parts skipped); throws when a part is missing.
+        public AbstractPaletteBase GetChildItem(params string[] path)
         {
             AbstractPaletteBase current = this;
-            foreach (string part in path.Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string part in path.Where(part => !string.IsNullOrEmpty(part)))
             {
                 current = ((PaletteFolder)current).children.First(child => child.DisplayName == part);
             }
