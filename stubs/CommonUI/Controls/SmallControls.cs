@@ -115,7 +115,7 @@ namespace NationalInstruments.VeriStand.CommonUI
         }
     }
 
-    // A translucent overlay with a wait cursor, shown while IsBusy is true.
+    // A translucent overlay with a wait cursor, shown while IsBusy is true; IsBusy follows the options' BusyCursor.
     public class BusyCursor : UserControl
     {
         public static readonly DependencyProperty IsBusyProperty = DependencyProperty.Register(
@@ -126,6 +126,7 @@ namespace NationalInstruments.VeriStand.CommonUI
             Background = new SolidColorBrush(Color.FromArgb(0x40, 0xFF, 0xFF, 0xFF));
             Cursor = Cursors.Wait;
             Visibility = Visibility.Collapsed;
+            SetBinding(IsBusyProperty, new Binding("BusyCursor") { Source = SPEOptions.Instance });
         }
 
         public bool IsBusy
