@@ -174,6 +174,16 @@ namespace NationalInstruments.VeriStand.Data
 
         public override DataType ChildType => new T().Type;
 
+        public T[] Value
+        {
+            get => items.ToArray();
+            set
+            {
+                items = value.ToList();
+                OnValueChanged();
+            }
+        }
+
         // The elements as text, separated by commas.
         public string ValueAsString
         {
@@ -195,7 +205,7 @@ namespace NationalInstruments.VeriStand.Data
         private void OnValueChanged()
         {
             string unused = null;
-            Set(ref unused, ValueAsString, nameof(ValueAsString));
+            Set(ref unused, ValueAsString, nameof(Value));
         }
     }
 

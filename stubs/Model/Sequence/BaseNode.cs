@@ -42,6 +42,7 @@ namespace NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi
 
         public virtual string ResXKey => null;
 
+        [PropertyUIDisplay("Description"), MultilineString]
         public string Description
         {
             get => description;
