@@ -24,7 +24,8 @@ namespace Divelements.SandDock
 
         public DockSite()
         {
-            DockPanel.SetDock(sidePanel, System.Windows.Controls.Dock.Right);
+            Focusable = true;
+            DockPanel.SetDock(sidePanel, Dock.Right);
             documentTabs.SelectionChanged += OnTabSelectionChanged;
             Child = new DockPanel { Children = { sidePanel, documentTabs } };
         }
@@ -111,7 +112,10 @@ namespace Divelements.SandDock
             {
                 tabs.SelectedItem = window.Tab;
             }
-            (window?.Parent as Window)?.Activate();
+            if (window != null && floats.TryGetValue(window, out Window frame))
+            {
+                frame.Activate();
+            }
             LastActiveWindowChanged?.Invoke(this, EventArgs.Empty);
         }
 
@@ -135,7 +139,7 @@ namespace Divelements.SandDock
             List<DockableWindow> selected = Windows.Where(w => w.IsSelected).ToList();
             foreach (KeyValuePair<DockableWindow, Window> pair in floats.Where(p => p.Key.DockSituation != DockSituation.Floating).ToList())
             {
-                pair.Value.Content = null;
+                ((DockPanel)pair.Value.Content).Children.Remove(pair.Key);
                 floats.Remove(pair.Key);
                 pair.Value.Close();
             }
@@ -149,7 +153,7 @@ namespace Divelements.SandDock
                 if (window.DockSituation == DockSituation.Floating)
                 {
                     window.Tab.Content = null;
-                    Float(window).Content = window;
+                    Float(window);
                     continue;
                 }
                 window.Tab.Content = window;
@@ -198,11 +202,17 @@ namespace Divelements.SandDock
             return tabs;
         }
 
-        private Window Float(DockableWindow window)
+        /// <summary>Shows a floating window in its own frame, with an options button above it.</summary>
+        private void Float(DockableWindow window)
         {
-            if (!floats.TryGetValue(window, out Window frame))
+            if (!floats.ContainsKey(window))
             {
-                frame = new Window { Owner = Window.GetWindow(this), Width = 320, Height = 400, ShowInTaskbar = false };
+                Button optionsButton = new Button { Content = "\u25BE", HorizontalAlignment = HorizontalAlignment.Right };
+                optionsButton.Visibility = window.ShowOptionsButton ? Visibility.Visible : Visibility.Collapsed;
+                optionsButton.Click += (s, e) => ShowControls(window, optionsButton);
+                DockPanel.SetDock(optionsButton, Dock.Top);
+                Window frame = new Window { Owner = Window.GetWindow(this), Width = 320, Height = 400, ShowInTaskbar = false };
+                frame.Content = new DockPanel { Children = { optionsButton, window } };
                 frame.SetBinding(Window.TitleProperty, new Binding("Title") { Source = window });
                 frame.Activated += (s, e) => Activate(window);
                 // The frame cannot be closed from inside its own Closing, so the window's Close runs afterwards.
@@ -217,7 +227,6 @@ namespace Divelements.SandDock
                 floats.Add(window, frame);
                 frame.Show();
             }
-            return frame;
         }
 
         private void OnTabSelectionChanged(object sender, SelectionChangedEventArgs e)

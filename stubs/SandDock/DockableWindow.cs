@@ -24,6 +24,7 @@ namespace Divelements.SandDock
 
         public DockableWindow()
         {
+            Focusable = true;
             TextBlock title = new TextBlock();
             title.SetBinding(TextBlock.TextProperty, new Binding("Title") { Source = this });
             Button closeButton = new Button { Content = "\u00D7" };
@@ -73,7 +74,7 @@ namespace Divelements.SandDock
         /// <summary>True while the window is shown: floating, or the selected tab of its tab strip.</summary>
         public bool IsSelected
         {
-            get { return Opened && (Parent is Window || (Tab.Parent is TabControl tabs && tabs.SelectedItem == Tab)); }
+            get { return Opened && (Place == DockSituation.Floating || (Tab.Parent is TabControl tabs && tabs.SelectedItem == Tab)); }
         }
 
         public bool IsLastActiveWindow
@@ -166,7 +167,10 @@ namespace Divelements.SandDock
 
         private void Show(DockSituation place)
         {
-            Move(place, true);
+            if (!Opened || Place != place)
+            {
+                Move(place, true);
+            }
             DockSite.Activate(this);
         }
     }
