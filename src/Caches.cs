@@ -264,7 +264,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             projectDocumentType.Item.FindNodeMatchGUID(KSdfFileGuid, false)[0].GetDependentFileValue(KSdfFileNamePropertyName, out filePath, out dependentFileType, out fileName, out flag, out pharLauncher, out launchParams, out stdOut);
 
             // A stored path may be relative; it is resolved against the project file's folder.
-            return Utilities.PathTypePairToAbsolutePath(filePath, dependentFileType, Path.GetDirectoryName(SPEOptions.Instance.MostRecentProjectOrSdfFile));
+            return SystemStorage.Utilities.PathTypePairToAbsolutePath(filePath, dependentFileType, Path.GetDirectoryName(SPEOptions.Instance.MostRecentProjectOrSdfFile));
         }
         /// <summary>
         /// Applies the hidden channel flag to the provided SDF document. 
