@@ -58,7 +58,7 @@ namespace NationalInstruments.VeriStand.SystemStorageUI
         {
             foreach (BaseNodeType child in node.GetNodeChildren(false, TraversalMode.DirectDescendants))
             {
-                TreeViewItem item = new TreeViewItem { Tag = child, ToolTip = child.Description };
+                TreeViewItem item = new TreeViewItem { Tag = child, ToolTip = child.Description.Length > 0 ? child.Description : null };
                 AddChildren(item, child);
                 bool match = Matches(child);
                 if (match || item.Items.Count > 0)
