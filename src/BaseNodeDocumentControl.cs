@@ -1067,7 +1067,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     }
                     else
                     {
-                        return ((baseNodeViewModel.OwnedBaseNode as ReturnDeclaration).DataType != RealTimeSequenceDefinitionApi.DataType.Null);
+                        return ((baseNodeViewModel.OwnedBaseNode as ReturnDeclaration).DataType != Data.DataType.Void);
                     }
                 }
             }

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows;
 using NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi;
+using Expression = NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi.Expression;
 using NationalInstruments.VeriStand.CommonUI;
 using NationalInstruments.VeriStand.Data;
 using System.Globalization;

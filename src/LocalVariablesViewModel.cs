@@ -11,6 +11,7 @@ using NationalInstruments.CBSCommon.UsiDotNetApi;
 using NationalInstruments.VeriStand.CommonUI;
 using NationalInstruments.VeriStand.Data;
 using NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi;
+using Utility = NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi.Utilities;
 using NationalInstruments.VeriStand.Internal;
 using NationalInstruments.VeriStand.UsiDotNetApi;
 
@@ -80,7 +81,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             // if the user has imported a lot of channels and has settled on a large naming approach
 
 
-            name = Utilities.ConvertToValidIdentifier(name);
+            name = Utility.ConvertToValidIdentifier(name);
 
             // Unused.
             string preFix;

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Reflection;
 using NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi;
-using DataValueType = NationalInstruments.VeriStand.Data.DataValueType;
+using Expression = NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi.Expression;
 using NationalInstruments.VeriStand.Data;
 using System.Collections.ObjectModel;
 using NationalInstruments.VeriStand.CommonUI;

@@ -3,6 +3,7 @@ using NationalInstruments.VeriStand.CommonUI;
 using NationalInstruments.VeriStand.Internal;
 using NationalInstruments.VeriStand.ResXResourceManager;
 using NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi;
+using Utility = NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi.Utilities;
 using NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi.Intellisense;
 using System;
 using System.Collections.Generic;
@@ -379,7 +380,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 else if (Path.GetExtension(fullFilePath) == Constants.csvFileExtension)
                 {
                     Exception ex;
-                    isValid = Utilities.IsValidSequenceFile(fullFilePath, out ex, false);
+                    isValid = Utility.IsValidSequenceFile(fullFilePath, out ex, false);
                 }
             }
             catch
@@ -524,7 +525,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             {
                 // The file name is turned into a valid identifier for the Reference. The full path
                 // is kept as its target.
-                var refName = Utilities.ConvertToValidIdentifier(Path.GetFileNameWithoutExtension(item));
+                var refName = Utility.ConvertToValidIdentifier(Path.GetFileNameWithoutExtension(item));
                 dataObject.SetData(typeof(BaseNode), new Reference(refName, item));
             }
         }

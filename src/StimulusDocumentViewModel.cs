@@ -11,6 +11,7 @@ using NationalInstruments.VeriStand.CommonUI;
 using NationalInstruments.VeriStand.Data;
 using NationalInstruments.VeriStand.Internal;
 using NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi;
+using Utility = NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi.Utilities;
 using Microsoft.Win32;
 
 namespace NationalInstruments.VeriStand.StimulusEditor
@@ -247,7 +248,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 foreach (string fileName in fileDialog.FileNames)
                 {
                     // Set default alias name as file name without path and extension.
-                    string sequenceAlias = FindUnusedSequenceAlias(Utilities.ConvertToValidIdentifier(Path.GetFileNameWithoutExtension(fileName)));
+                    string sequenceAlias = FindUnusedSequenceAlias(Utility.ConvertToValidIdentifier(Path.GetFileNameWithoutExtension(fileName)));
 
                     // An empty alias throws out of the command. References already added for
                     // earlier files in the same selection stay in place.

@@ -9,6 +9,7 @@ using System.Windows.Media.Imaging;
 using NationalInstruments.VeriStand.CommonUI;
 using NationalInstruments.VeriStand.Internal;
 using NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi;
+using Utility = NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi.Utilities;
 
 namespace NationalInstruments.VeriStand.StimulusEditor
 {
@@ -301,7 +302,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         /// </summary>
         List<ExpressionTokenPair> ParseExpression()
         {
-            List<KeyValuePair<string, string>> tokens = Utilities.ParseExpression(UI_Keyword.Text);
+            List<KeyValuePair<string, string>> tokens = Utility.ParseExpression(UI_Keyword.Text);
             List<ExpressionTokenPair> result = new List<ExpressionTokenPair>();
 
             foreach (KeyValuePair<string, string> token in tokens)

@@ -5,6 +5,7 @@ using NationalInstruments.VeriStand.CommonUI;
 using NationalInstruments.VeriStand.Data;
 using NationalInstruments.VeriStand.ResXResourceManager;
 using NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi;
+using Utility = NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi.Utilities;
 
 namespace NationalInstruments.VeriStand.StimulusEditor
 {
@@ -74,7 +75,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
         private void PopulateVSenseContent()
         {
-            foreach (string opName in Utilities.KeywordList())
+            foreach (string opName in Utility.KeywordList())
             {
                 string[] argTypes;
                 DataValue[][] argRange;

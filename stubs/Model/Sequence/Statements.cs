@@ -42,7 +42,7 @@ namespace NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi
         // The signatures of a built-in function: its parameter names, and per signature one value per parameter then the return value.
         public static void GetOperatorSignatures(string op, out string[] argTypes, out DataValue[][] ranges)
         {
-            string[] parameters = Utilities.Functions[op];
+            string[] parameters = Intellisense.BuiltInFunctions.Parameters[op];
             argTypes = parameters;
             ranges = new[] { parameters.Select(p => (DataValue)new DoubleValue()).Append(new DoubleValue()).ToArray() };
         }

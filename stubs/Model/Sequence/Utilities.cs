@@ -4,32 +4,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi.Intellisense;
 
 namespace NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi
 {
     public static class Utilities
     {
-        // The built-in functions of the expression language and their parameter names.
-        internal static readonly Dictionary<string, string[]> Functions = new Dictionary<string, string[]>
-        {
-            { "abs", new[] { "x" } },
-            { "sqrt", new[] { "x" } },
-            { "exp", new[] { "x" } },
-            { "ln", new[] { "x" } },
-            { "sin", new[] { "x" } },
-            { "cos", new[] { "x" } },
-            { "tan", new[] { "x" } },
-            { "floor", new[] { "x" } },
-            { "ceil", new[] { "x" } },
-            { "round", new[] { "x" } },
-            { "min", new[] { "x", "y" } },
-            { "max", new[] { "x", "y" } },
-            { "pow", new[] { "x", "y" } },
-        };
-
         private static readonly Regex Token = new Regex(@"\s*(?:(?<Number>\d+(?:\.\d*)?(?:[eE][-+]?\d+)?)|(?<Identifier>[A-Za-z_]\w*)|(?<Operator>&&|\|\||[<>=!]=|[-+*/%^<>=!&|~?:,;()\[\]])|(?<Unknown>\S))");
 
-        public static IEnumerable<string> KeywordList() => Functions.Keys;
+        public static IEnumerable<string> KeywordList() => BuiltInFunctions.Parameters.Keys;
 
         // Letters, digits and underscores only, not starting with a digit, not a keyword.
         public static string ConvertToValidIdentifier(string name)
@@ -40,7 +23,7 @@ namespace NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi
                 builder.Append(char.IsLetterOrDigit(c) && c < 128 ? c : '_');
             }
             string identifier = builder.ToString();
-            if (identifier.Length == 0 || char.IsDigit(identifier[0]) || Functions.ContainsKey(identifier))
+            if (identifier.Length == 0 || char.IsDigit(identifier[0]) || BuiltInFunctions.Parameters.ContainsKey(identifier))
             {
                 identifier = "_" + identifier;
             }
@@ -53,7 +36,7 @@ namespace NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi
             return Token.Matches(expression ?? string.Empty).Select(m =>
             {
                 Group group = m.Groups.Cast<Group>().Skip(1).First(g => g.Success);
-                string kind = group.Name == "Identifier" && Functions.ContainsKey(group.Value) ? "Keyword" : group.Name;
+                string kind = group.Name == "Identifier" && BuiltInFunctions.Parameters.ContainsKey(group.Value) ? "Keyword" : group.Name;
                 return new KeyValuePair<string, string>(kind, group.Value);
             }).ToList();
         }
