@@ -10,14 +10,6 @@ using System.Windows.Threading;
 
 namespace NationalInstruments.VeriStand.CommonUI
 {
-    public static class Debugging
-    {
-        public static void Print2Screen(string text)
-        {
-            System.Diagnostics.Debug.WriteLine(text);
-        }
-    }
-
     public static class PathUtilities
     {
         public static string Combine(string first, string second)
@@ -142,6 +134,17 @@ namespace NationalInstruments.VeriStand.CommonUI
         public static CultureInfo GetActiveUICulture()
         {
             return CultureInfo.CurrentUICulture;
+        }
+    }
+}
+
+namespace NationalInstruments.VeriStand.Internal
+{
+    public static class Debugging
+    {
+        public static void Print2Screen(string text)
+        {
+            System.Diagnostics.Debug.WriteLine(text);
         }
     }
 }
