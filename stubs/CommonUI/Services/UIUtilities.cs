@@ -26,7 +26,7 @@ namespace NationalInstruments.VeriStand.CommonUI
         /// <summary>The user's settings folder, where everything written goes; created when missing.</summary>
         public static string SettingsDirectory
         {
-            get { return Created(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "StimulusProfileEditor") + Sep); }
+            get { return Created(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "StimulusProfileEditor") + Sep); }
         }
 
         public static string StimulusProfileEditorUI_LayoutsDirectory
