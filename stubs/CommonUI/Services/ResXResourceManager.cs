@@ -17,9 +17,9 @@ namespace NationalInstruments.VeriStand.ResXResourceManager
             BaseName = baseName;
         }
 
-        public string BaseName { get; }
+        internal string BaseName { get; }
 
-        public string FilePath
+        internal string FilePath
         {
             get { return BaseName.EndsWith(".resx") ? BaseName : UIUtilities.ResolveResXPath(BaseName, true); }
         }

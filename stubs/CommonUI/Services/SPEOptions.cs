@@ -19,7 +19,7 @@ namespace NationalInstruments.VeriStand.CommonUI
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public static string SettingsFile
+        private static string SettingsFile
         {
             get { return Path.Combine(UIUtilities.SettingsDirectory, "Options.ini"); }
         }

@@ -24,7 +24,7 @@ namespace NationalInstruments.VeriStand.CommonUI
         private static readonly string Base = AppContext.BaseDirectory;
 
         /// <summary>The user's settings folder, where everything written goes; created when missing.</summary>
-        public static string SettingsDirectory
+        internal static string SettingsDirectory
         {
             get { return Created(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "StimulusProfileEditor") + Sep); }
         }
