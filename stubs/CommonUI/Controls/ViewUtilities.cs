@@ -20,6 +20,11 @@ namespace NationalInstruments.VeriStand.CommonUI
         }
     }
 
+    // The source type that the error converters name in their value conversion attribute.
+    public class Error
+    {
+    }
+
     // Keeps group and sort descriptions (one per property) and applies them to whatever view is set.
     public class SortingGrouping
     {
