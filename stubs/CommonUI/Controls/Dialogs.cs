@@ -12,7 +12,6 @@ namespace NationalInstruments.VeriStand.CommonUI
     public enum IconTypeEnum
     {
         None,
-        Information,
         Exclamation,
         Error
     }
@@ -104,7 +103,10 @@ namespace NationalInstruments.VeriStand.CommonUI
                 buttons.Children.Add(button);
             }
             StackPanel body = new StackPanel { Margin = new Thickness(12) };
-            body.Children.Add(new TextBlock { Text = (IconType == IconTypeEnum.Error ? "Error: " : string.Empty) + MainText, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(4) });
+            DockPanel main = new DockPanel();
+            main.Children.Add(new TextBlock { Text = IconType == IconTypeEnum.Error ? "\u2716" : IconType == IconTypeEnum.Exclamation ? "\u26A0" : string.Empty, FontSize = 24, Margin = new Thickness(4, 0, 8, 0) });
+            main.Children.Add(new TextBlock { Text = MainText, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(4) });
+            body.Children.Add(main);
             if (!string.IsNullOrEmpty(DetailsText))
             {
                 body.Children.Add(new Expander { Header = "Details", Content = new TextBox { Text = DetailsText, IsReadOnly = true, TextWrapping = TextWrapping.Wrap, MaxHeight = 200 } });
