@@ -1,7 +1,6 @@
 // Stand-in for the host platform's message, text input and splash dialogs.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;

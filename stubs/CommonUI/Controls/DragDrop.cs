@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media;
 
 namespace NationalInstruments.VeriStand.CommonUI
 {
@@ -151,12 +150,11 @@ namespace NationalInstruments.VeriStand.CommonUI
             DragDropEffects preferred;
             DropEffects location = Location(e, out target, out preferred);
             e.Handled = true;
-            if (location == DropEffects.None || target == dragging)
+            e.Effects = location == DropEffects.None || target == dragging ? DragDropEffects.None : preferred & e.AllowedEffects;
+            if (e.Effects == DragDropEffects.None)
             {
-                e.Effects = DragDropEffects.None;
                 return;
             }
-            e.Effects = preferred & e.AllowedEffects;
             if (dragging != null && e.Effects == DragDropEffects.Move && InternalMoveHandler != null)
             {
                 movedInternally = true;
