@@ -92,9 +92,6 @@ namespace NationalInstruments.VeriStand.CommonUI
     public class VSenseTokenEventArgs : EventArgs
     {
         public VSenseData VSenseData { get; set; }
-
-        // The typed part of the name that the choice replaces, just before the caret.
-        internal int PrefixLength { get; set; }
     }
 
     public class VSenseVisibilityEventArgs : EventArgs
@@ -119,7 +116,6 @@ namespace NationalInstruments.VeriStand.CommonUI
 
         private readonly ListBox list = new ListBox { MaxHeight = 200, MinWidth = 200 };
         private VSenseTokenData parsingData;
-        private string prefix = string.Empty;
 
         public VSense()
         {
@@ -143,7 +139,7 @@ namespace NationalInstruments.VeriStand.CommonUI
             {
                 parsingData = value;
                 ExpressionTokenPair last = value.Tokens == null ? null : value.Tokens.LastOrDefault();
-                prefix = last != null && last.Value != null && last.Value.All(c => char.IsLetterOrDigit(c) || c == '_') ? last.Value : string.Empty;
+                string prefix = last != null && last.Value != null && last.Value.All(c => char.IsLetterOrDigit(c) || c == '_') ? last.Value : string.Empty;
                 list.ItemsSource = (ItemsSource ?? Enumerable.Empty<VSenseData>())
                     .Where(item => item.Name != null && item.Name.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)).ToList();
                 list.SelectedIndex = 0;
@@ -193,7 +189,7 @@ namespace NationalInstruments.VeriStand.CommonUI
             VSenseData chosen = list.SelectedItem as VSenseData;
             if (chosen != null && TokenChanged != null)
             {
-                TokenChanged(this, new VSenseTokenEventArgs { VSenseData = chosen, PrefixLength = prefix.Length });
+                TokenChanged(this, new VSenseTokenEventArgs { VSenseData = chosen });
             }
         }
     }
@@ -211,7 +207,11 @@ namespace NationalInstruments.VeriStand.CommonUI
         public static bool AddTheVSenseResponseToTheTextBox(object sender, VSenseTokenEventArgs e, TextBox textBox)
         {
             int caret = textBox.CaretIndex;
-            int start = Math.Max(0, caret - e.PrefixLength);
+            int start = caret;
+            while (start > 0 && (char.IsLetterOrDigit(textBox.Text[start - 1]) || textBox.Text[start - 1] == '_'))
+            {
+                start--;
+            }
             string insert = e.VSenseData.Name + (e.VSenseData.IsCall ? "(" : string.Empty);
             textBox.Text = textBox.Text.Substring(0, start) + insert + textBox.Text.Substring(caret);
             textBox.CaretIndex = start + insert.Length;
