@@ -37,10 +37,6 @@ namespace NationalInstruments.VeriStand.StimulusProfileDefinitionApi
     {
     }
 
-    public class FileChannelValueSettings
-    {
-    }
-
     public abstract class ActionStep : BaseNode
     {
         private StepExecutionState state;
