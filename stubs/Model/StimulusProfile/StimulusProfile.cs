@@ -53,9 +53,16 @@ namespace NationalInstruments.VeriStand.StimulusProfileDefinitionApi
             this.FilePath = path;
         }
 
+        /// <summary>The errors of the steps: the sequence file a call step names must exist and be readable.</summary>
         public CompilationEvent[] CheckForErrors()
         {
-            return Steps(this).SelectMany(this.Check).ToArray();
+            Compiler compiler = new Compiler(null);
+            foreach (RealTimeSequenceCallStep call in Steps(this).OfType<RealTimeSequenceCallStep>())
+            {
+                compiler.Open(call.SequencePath ?? string.Empty, this.FilePath, call);
+            }
+
+            return compiler.Events.ToArray();
         }
 
         /// <summary>Starts a run of the steps in order on a background thread and returns at once.
@@ -111,17 +118,21 @@ namespace NationalInstruments.VeriStand.StimulusProfileDefinitionApi
             return node.Children.SelectMany(child => (child is ActionStep ? new[] { (ActionStep)child } : new ActionStep[0]).Concat(Steps(child)));
         }
 
-        /// <summary>The errors of a step: the sequence file a call step names must exist and be readable.</summary>
-        private IEnumerable<CompilationEvent> Check(ActionStep step)
+        /// <summary>What a run of the step gives: a call step errs when its sequence file cannot be
+        /// read and fails when the sequence does not compile; the other steps pass.</summary>
+        private StepResult Result(ActionStep step, out string qualifier)
         {
             Compiler compiler = new Compiler(null);
             RealTimeSequenceCallStep call = step as RealTimeSequenceCallStep;
-            if (call != null)
+            RealTimeSequence sequence = call == null ? null : compiler.Open(call.SequencePath ?? string.Empty, this.FilePath, call);
+            if (sequence != null)
             {
-                compiler.Open(call.SequencePath ?? string.Empty, this.FilePath, call);
+                compiler.Compile(sequence, call.SequencePath);
             }
 
-            return compiler.Events;
+            CompilationEvent error = compiler.Events.FirstOrDefault(e => e.EventType == CompilationEventType.Error);
+            qualifier = error?.Message;
+            return error == null ? StepResult.Passed : sequence == null ? StepResult.Errored : StepResult.Failed;
         }
 
         private void Run(List<ActionStep> steps)
@@ -145,8 +156,9 @@ namespace NationalInstruments.VeriStand.StimulusProfileDefinitionApi
                     Monitor.Wait(this.gate, StepMilliseconds);
                 }
 
-                string error = this.Check(step).Select(e => e.Message).FirstOrDefault();
-                StepResult result = this.abortRequested ? StepResult.Aborted : error != null ? StepResult.Errored : StepResult.Passed;
+                string error;
+                StepResult result = this.Result(step, out error);
+                result = this.abortRequested ? StepResult.Aborted : result;
                 int percentage = (i + 1) * 100 / steps.Count;
                 this.Post(() =>
                 {
