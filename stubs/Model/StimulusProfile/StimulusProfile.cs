@@ -167,12 +167,13 @@ namespace NationalInstruments.VeriStand.StimulusProfileDefinitionApi
                 });
             }
 
+            bool aborted = this.abortRequested;
             lock (this.gate)
             {
                 this.SetState(StepExecutionState.NotStarted);
             }
 
-            this.Post(() => this.ExecuteCompleted?.Invoke(this, new ExecuteCompletedEventArgs(null, this.abortRequested)));
+            this.Post(() => this.ExecuteCompleted?.Invoke(this, new ExecuteCompletedEventArgs(null, aborted)));
         }
 
         private void SetState(StepExecutionState value)
