@@ -74,7 +74,7 @@ namespace NationalInstruments.VeriStand.Data
 
         internal override string Text
         {
-            get => Convert.ToString(Value, CultureInfo.InvariantCulture);
+            get => Value is bool b ? (b ? "true" : "false") : Convert.ToString(Value, CultureInfo.InvariantCulture);
             set => Value = (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
         }
     }
