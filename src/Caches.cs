@@ -305,7 +305,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 // The model scan runs only when such parameters were collected.
                 if (hiddenParameterNames.Count > 0)
                 {
-                    foreach (Target target in sdf.Root.GetTargets().GetTargetList())
+                    foreach (SystemDefinitionAPI.Target target in sdf.Root.GetTargets().GetTargetList())
                     {
                         foreach (Model model in target.GetSimulationModels().GetModels().GetModels())
                         {

@@ -77,7 +77,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         // Load the specified QAT layout.
         // If not layout file is present, load our default layout
         // On exception while building the items, print the exception information
-        public static void LoadQatItems(RibbonQuickAccessToolBar qat, Ribbon ribbon)
+        public static void LoadQatItems(RibbonQuickAccessToolBar qat, System.Windows.Controls.Ribbon.Ribbon ribbon)
         {
             List<QatData> QatDataList = null;
             // A malformed file makes Deserialize throw out of this method, because only the
@@ -134,7 +134,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         }
 
         // For the current QAT ('qat' parameter), save the contents to file
-        public static void SaveQatItems(RibbonQuickAccessToolBar qat, Ribbon ribbon)
+        public static void SaveQatItems(RibbonQuickAccessToolBar qat, System.Windows.Controls.Ribbon.Ribbon ribbon)
         {
             List<QatData> QatDataList = new List<QatData>();
             if (qat.HasItems)
