@@ -1,5 +1,7 @@
+using NationalInstruments.VeriStand.CommonUI;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace NationalInstruments.VeriStand.StimulusEditor
 {
@@ -17,6 +19,14 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             InitializeComponent();
             this.UI_GSWHelpData.DataContext = new GSWHelpViewModel();
             this.UI_GSWResource.DataContext = new GSWResourceViewModel();
+        }
+
+        /// <summary>
+        /// A file picked in the recent-files list opens through the editor's Open binding.
+        /// </summary>
+        private void MostRecentFileSelected(object sender, FileSelectionChangedEventArgs e)
+        {
+            ApplicationCommands.Open.Execute(e.FilePath, this);
         }
     }
 }

@@ -237,6 +237,14 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 		}
 
 		/// <summary>
+		/// A file picked in the recent-files list opens through the editor's Open binding.
+		/// </summary>
+		private void MostRecentFileSelected(object sender, FileSelectionChangedEventArgs e)
+		{
+			ApplicationCommands.Open.Execute(e.FilePath, this);
+		}
+
+		/// <summary>
 		/// Reverse lookup; each command appears once, so the first match is the only one. Returns
 		/// null when absent.
 		/// </summary>
