@@ -1,5 +1,6 @@
 using NationalInstruments.VeriStand.CommonUI;
 using NationalInstruments.VeriStand.Internal;
+using Microsoft.Win32;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -263,6 +264,32 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             if (this.parameterGrouping.View != null && this.parameterGrouping.View.Filter != null)
             {
                 this.parameterGrouping.View.Filter = null;
+            }
+        }
+
+        /// <summary>
+        /// The path editors' browse button: its Tag names the dialog (Open, Save or Folder), and a
+        /// chosen path becomes the item's value.
+        /// </summary>
+        private void BrowsePath(object sender, RoutedEventArgs e)
+        {
+            Button button = (Button)sender;
+            ObjectPropertyItem item = (ObjectPropertyItem)button.DataContext;
+            if ((string)button.Tag == "Folder")
+            {
+                OpenFolderDialog folderDialog = new OpenFolderDialog();
+                if (folderDialog.ShowDialog() == true)
+                {
+                    item.Value = folderDialog.FolderName;
+                }
+                return;
+            }
+            FileDialog fileDialog = (string)button.Tag == "Save" ? (FileDialog)new SaveFileDialog() : new OpenFileDialog();
+            fileDialog.DefaultExt = item.DotFileExtension;
+            fileDialog.Filter = item.FileTypename + "|*" + item.DotFileExtension;
+            if (fileDialog.ShowDialog() == true)
+            {
+                item.Value = fileDialog.FileName;
             }
         }
 
