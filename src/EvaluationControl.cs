@@ -10,10 +10,15 @@ namespace NationalInstruments.VeriStand.StimulusEditor {
     public partial class EvaluationControl : System.Windows.Controls.UserControl {
         
         /// <summary>
-        /// No code-behind logic; the XAML defines only an empty grid.
+        /// Lists the settings of the evaluation held by the property item it is given, each with
+        /// the property grid's own editor for its kind.
         /// </summary>
         public EvaluationControl() {
             this.InitializeComponent();
+            this.DataContextChanged += (sender, e) => {
+                ObjectPropertyItem item = e.NewValue as ObjectPropertyItem;
+                this.UI_Settings.ItemsSource = item == null || item.Value == null ? null : new ObjectPropertyList(item.Value);
+            };
         }
     }
 }
