@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -18,6 +17,11 @@ namespace NationalInstruments.VeriStand.CommonUI
         {
             return this;
         }
+    }
+
+    // The source type that the error converters name in their value conversion attribute.
+    public class Error
+    {
     }
 
     // Keeps group and sort descriptions (one per property) and applies them to whatever view is set.
