@@ -34,13 +34,19 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Tests
         }
 
         [Fact]
-        public void CompileOfCleanSequencesWithAnUnsavedOneEndsWithNoEvents()
+        public void CompileWithAnUnsavedSequenceEndsAndReportsOnlyItsError()
         {
-            this.ui.NewSequenceCommandExecuted();
             this.ui.OpenCommandExecuted(this.WriteSequence("clean.nivsseq", null, "count + 1"));
+            this.ui.NewSequenceCommandExecuted();
+            var unsaved = this.ui.Documents[1];
+            var body = ((CodeSection)((RealTimeSequence)unsaved.OwnedBaseNode).Code.Children[0]).Body;
+            body.AppendChild(new Expression("y"));
 
             Assert.True(this.Compile(), "the compile did not end");
-            Assert.Empty(this.ui.CompilationResults);
+
+            var result = Assert.Single(this.ui.CompilationResults);
+            Assert.Equal(CompilationEventCode.UndeclaredIdentifier, result.CompilationEvent.Code);
+            Assert.Same(unsaved, result.Node.Document);
         }
 
         [Fact]
@@ -72,7 +78,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Tests
         }
 
         [Fact]
-        public void OnlyARunningOrPausedProfileCanBePausedStoppedOrAborted()
+        public void IdleProfileOrSequenceCannotBePausedStoppedOrAborted()
         {
             // Every later state change reaches Application.Current.Dispatcher (WPF): only the idle state is checked here.
             this.ui.NewStimulusProfileCommandExecuted();
