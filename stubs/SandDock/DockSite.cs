@@ -119,15 +119,15 @@ namespace Divelements.SandDock
             LastActiveWindowChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        /// <summary>Asks the handlers of ShowWindowControls for a menu and opens it under the options button.</summary>
-        internal void ShowControls(DockableWindow window, Button optionsButton)
+        /// <summary>Asks the handlers of ShowWindowControls for a menu and opens it under the options button or tab.</summary>
+        internal void ShowControls(DockableWindow window, UIElement placementTarget)
         {
             Activate(window);
             ShowWindowControlsEventArgs e = new ShowWindowControlsEventArgs(window);
             ShowWindowControls?.Invoke(this, e);
             if (e.ContextMenu != null)
             {
-                e.ContextMenu.PlacementTarget = optionsButton;
+                e.ContextMenu.PlacementTarget = placementTarget;
                 e.ContextMenu.IsOpen = true;
             }
         }

@@ -31,6 +31,8 @@ namespace Divelements.SandDock
             closeButton.Click += (s, e) => Close();
             optionsButton.Click += (s, e) => DockSite.ShowControls(this, optionsButton);
             Tab.Header = new StackPanel { Orientation = Orientation.Horizontal, Children = { title, optionsButton, closeButton } };
+            // A right click on the tab asks for the same window menu as the options button.
+            Tab.MouseRightButtonUp += (s, e) => DockSite.ShowControls(this, Tab);
             IsKeyboardFocusWithinChanged += (s, e) =>
             {
                 if (IsKeyboardFocusWithin)
