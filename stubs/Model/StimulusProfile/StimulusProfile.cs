@@ -160,11 +160,12 @@ namespace NationalInstruments.VeriStand.StimulusProfileDefinitionApi
                 StepResult result = this.Result(step, out error);
                 result = this.abortRequested ? StepResult.Aborted : result;
                 int percentage = (i + 1) * 100 / steps.Count;
+                // Sent, not posted: a handler that pauses the run does so before the next step starts.
                 this.Post(() =>
                 {
                     step.State = StepExecutionState.NotStarted;
                     this.ProgressChanged?.Invoke(this, new ExecuteProgressChangedEventArgs(step, result, error, percentage));
-                });
+                }, true);
             }
 
             bool aborted = this.abortRequested;
@@ -182,11 +183,15 @@ namespace NationalInstruments.VeriStand.StimulusProfileDefinitionApi
             this.Post(() => this.OnPropertyChanged("State"));
         }
 
-        private void Post(Action action)
+        private void Post(Action action, bool wait = false)
         {
             if (this.context == null)
             {
                 action();
+            }
+            else if (wait)
+            {
+                this.context.Send(_ => action(), null);
             }
             else
             {
