@@ -74,7 +74,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Tests
         }
 
         [Fact]
-        public void ProfileOpensEditsAndSaves()
+        public void ProfileOpensEditsAndSavesWithSaveAll()
         {
             string path = this.WriteProfile("in.nivsstimprof", "a.nivsseq");
             this.ui.OpenCommandExecuted(path);
@@ -84,8 +84,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Tests
 
             doc.OwnedBaseNode.AppendChild(new RealTimeSequenceCallStep("b.nivsseq"));
             Assert.True(doc.UnsavedChanges);
-            this.ui.CurrentDocument = doc;
-            this.ui.SaveCommandExecuted();
+            Assert.True(this.ui.SaveAllCommandExecuted());
             Assert.Equal("in.nivsstimprof", doc.DisplayName);
             Assert.True(IsRecent(path));
             var saved = new StimulusProfile(path);
