@@ -219,7 +219,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
             else
             {
                 // Unknown extensions are handed to the shell to open with the associated program.
-                System.Diagnostics.Process.Start(file);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file) { UseShellExecute = true });
             }
         }
 
@@ -987,10 +987,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
             // compiler
             string sequencePath = string.Empty;
 
-            // Sequences with no file path are looked up by their key in loadedSequences. The
-            // lookup compares references, so it finds the copy only when the same object is passed
-            // in.
-            if (!string.IsNullOrEmpty(((RTS.RootNode)sequence).FilePath))
+            // Sequences with no file path, or with one that is not their key (a sequence opened
+            // from a template keeps the template's path), are looked up by their key in
+            // loadedSequences. The lookup compares references, so it finds the copy only when the
+            // same object is passed in.
+            if (!string.IsNullOrEmpty(((RTS.RootNode)sequence).FilePath) && loadedSequences.ContainsKey(((RTS.RootNode)sequence).FilePath))
             {
                 sequencePath = ((RTS.RootNode)sequence).FilePath;
             }
