@@ -44,6 +44,7 @@ namespace NationalInstruments.VeriStand.StimulusProfileDefinitionApi
         [PropertyUIDisplay("ActionStep.StepName")]
         public virtual string StepName { get; set; }
 
+        [System.Xml.Serialization.XmlIgnore]
         public StepExecutionState State
         {
             get { return this.state; }

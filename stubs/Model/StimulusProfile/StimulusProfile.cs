@@ -37,6 +37,7 @@ namespace NationalInstruments.VeriStand.StimulusProfileDefinitionApi
 
         public event EventHandler<ExecuteCompletedEventArgs> ExecuteCompleted;
 
+        [System.Xml.Serialization.XmlIgnore]
         public StepExecutionState State
         {
             get { return this.state; }
