@@ -987,10 +987,10 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
             // compiler
             string sequencePath = string.Empty;
 
-            // Sequences with no file path are looked up by their key in loadedSequences. The
-            // lookup compares references, so it finds the copy only when the same object is passed
-            // in.
-            if (!string.IsNullOrEmpty(((RTS.RootNode)sequence).FilePath))
+            // A sequence is named by the key its document has in loadedSequences (its path, or its
+            // display name when it has none, as after opening a template); only a sequence that is
+            // not among them is named by its own file path.
+            if (this.GetStringPathFromLoadedSequences(sequence, loadedSequences) == null)
             {
                 sequencePath = ((RTS.RootNode)sequence).FilePath;
             }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading;
+using System.Xml.Serialization;
 using NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi;
 
 namespace NationalInstruments.VeriStand.StimulusProfileDefinitionApi
@@ -37,6 +38,7 @@ namespace NationalInstruments.VeriStand.StimulusProfileDefinitionApi
 
         public event EventHandler<ExecuteCompletedEventArgs> ExecuteCompleted;
 
+        [XmlIgnore]
         public StepExecutionState State
         {
             get { return this.state; }
@@ -53,13 +55,14 @@ namespace NationalInstruments.VeriStand.StimulusProfileDefinitionApi
             this.FilePath = path;
         }
 
-        /// <summary>The errors of the steps: the sequence file a call step names must exist and be readable.</summary>
+        /// <summary>The errors of the steps: the sequence file a call step names must exist and be readable.
+        /// The events name no source file: the caller names them after its document.</summary>
         public CompilationEvent[] CheckForErrors()
         {
             Compiler compiler = new Compiler(null);
             foreach (RealTimeSequenceCallStep call in Steps(this).OfType<RealTimeSequenceCallStep>())
             {
-                compiler.Open(call.SequencePath ?? string.Empty, this.FilePath, call);
+                compiler.Open(call.SequencePath ?? string.Empty, null, call);
             }
 
             return compiler.Events.ToArray();
