@@ -219,7 +219,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
             else
             {
                 // Unknown extensions are handed to the shell to open with the associated program.
-                System.Diagnostics.Process.Start(file);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file) { UseShellExecute = true });
             }
         }
 
