@@ -153,6 +153,11 @@ namespace Divelements.SandDock
             Place = place;
             Opened = open;
             DockSite.Rebuild();
+            // A window that opens comes to the front of its tab strip before its change is reported.
+            if (open && old == DockSituation.None && Tab.Parent is TabControl tabs)
+            {
+                tabs.SelectedItem = Tab;
+            }
             if (DockSituation != old)
             {
                 DockSituationChanged?.Invoke(this, EventArgs.Empty);
