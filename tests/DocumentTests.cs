@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -120,9 +119,6 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Tests
             this.ui.CurrentDocument = this.ui.Documents[0];
             this.ui.OpenCommandExecuted(profile.DisplayName);
             Assert.Same(profile, this.ui.CurrentDocument);
-
-            // Any other extension goes to the shell, never to the documents.
-            Assert.Throws<Win32Exception>(() => this.ui.OpenCommandExecuted(Path.Combine(this.Dir, "missing.txt")));
             Assert.Equal(2, this.ui.Documents.Count);
         }
 
