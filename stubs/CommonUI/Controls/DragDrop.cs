@@ -7,6 +7,7 @@ using System.Windows.Input;
 
 namespace NationalInstruments.VeriStand.CommonUI
 {
+    // Copy and Move put a node in as the last child (as Append does); MoveLocationWithin is a place beside the target.
     [Flags]
     public enum DropEffects
     {
@@ -14,10 +15,10 @@ namespace NationalInstruments.VeriStand.CommonUI
         Append = 1,
         Prepend = 2,
         Replace = 4,
-        Copy = 8,
-        Move = 16,
-        MoveLocationWithin = 32,
-        All = Append | Prepend | Replace | Copy | Move | MoveLocationWithin
+        Copy = Append,
+        Move = Append,
+        MoveLocationWithin = Prepend | Replace,
+        All = Append | Prepend | Replace
     }
 
     public delegate void DragDataHandler(DependencyObject item, DataObject data, out bool allowMove);

@@ -76,13 +76,15 @@ namespace NationalInstruments.VeriStand.CommonUI
             return item is TreeViewItemEnhanced;
         }
 
+        // Reported after the item takes focus, so a click in a tree that had no focus reaches that tree's listeners.
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
-            if (!e.Handled && OwningTreeViewEnhanced != null)
+            bool handled = e.Handled;
+            base.OnMouseLeftButtonDown(e);
+            if (!handled && OwningTreeViewEnhanced != null)
             {
                 OwningTreeViewEnhanced.MouseDownTreeViewItemEnhanced(this, e);
             }
-            base.OnMouseLeftButtonDown(e);
         }
     }
 }

@@ -37,6 +37,7 @@ namespace NationalInstruments.VeriStand.CommonUI
             wrappers.Clear();
         }
 
+        // Wrappers that leave are not disposed: callers keep using a removed node's wrapper (to move it elsewhere).
         private void SourceChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             switch (e.Action)
@@ -45,7 +46,6 @@ namespace NationalInstruments.VeriStand.CommonUI
                     wrappers.Move(e.OldStartingIndex, e.NewStartingIndex);
                     break;
                 case NotifyCollectionChangedAction.Reset:
-                    Dispose(wrappers.ToList());
                     wrappers.Clear();
                     foreach (TModel item in source)
                     {
@@ -55,7 +55,6 @@ namespace NationalInstruments.VeriStand.CommonUI
                 default:
                     if (e.OldItems != null)
                     {
-                        Dispose(wrappers.Skip(e.OldStartingIndex).Take(e.OldItems.Count).ToList());
                         for (int i = 0; i < e.OldItems.Count; i++)
                         {
                             wrappers.RemoveAt(e.OldStartingIndex);
@@ -70,11 +69,6 @@ namespace NationalInstruments.VeriStand.CommonUI
                     }
                     break;
             }
-        }
-
-        private static void Dispose(System.Collections.Generic.List<TWrapper> removed)
-        {
-            removed.ForEach(wrapper => (wrapper as IDisposable)?.Dispose());
         }
     }
 }
