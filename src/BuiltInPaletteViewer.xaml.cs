@@ -62,6 +62,8 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
             this.StimulusProfileRootFolder = this.paletteModel.StimulusProfileRootFolder;
             this.UI_StimulusProfile_PaletteViewer.AddDragDataHandler = AddDragData;
+            this.UI_Sequence_PaletteViewer.ItemDoubleClicked += ItemDoubleClicked;
+            this.UI_StimulusProfile_PaletteViewer.ItemDoubleClicked += ItemDoubleClicked;
             this.paletteModel.ReloadPalettes();
             this.UI_MainDockPanel.DataContext = this;
 
@@ -186,6 +188,22 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             if(item is BaseNode)
             {
                 dataObject.SetData(typeof(BaseNode), item);
+            }
+        }
+
+        /// <summary>
+        /// A double-clicked item goes in as the last child of the document's selected node, where a
+        /// drop on that node could append it.
+        /// </summary>
+        private void ItemDoubleClicked(object item)
+        {
+            BaseNode node = item as BaseNode;
+            BaseNodeViewModel target = this.Document == null ? null : this.Document.SingleSelectedNode;
+            DragDropEffects preferredEffect;
+            if (node != null && target != null && !this.Document.RunStatus && !(target is GenericViewModel)
+                && (target.DetermineValidDropEffects(node, out preferredEffect) & DropEffects.Append) == DropEffects.Append)
+            {
+                target.InsertNode((BaseNode)node.Clone(), DropEffects.Append);
             }
         }
 
