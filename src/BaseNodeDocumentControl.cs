@@ -187,7 +187,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             //This is so that the dragging is not limited to the visible region of the Vertical scroll.
             if (viewer == null || viewer.ScrollableHeight == 0)
             {
-                viewer = VisualTreeHelperUtil.FindVisualParent<ScrollViewer>(tree);
+                viewer = VisualTreeHelperUtil.FindVisualParent<ScrollViewer>(tree) ?? viewer;
                 control = viewer;
             }
 
