@@ -76,10 +76,10 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         private void BuiltInPaletteReplaceItemExecuted(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
             // Acts on the document's selected node rather than this instance, and copies only
-            // DefaultValue while keeping the name.
+            // DefaultValue (its own copy) while keeping the name.
             if (e.Parameter is AbstractDeclaration && Document.SingleSelectedNode.OwnedBaseNode is ReturnDeclaration)
             {
-                (Document.SingleSelectedNode.OwnedBaseNode as ReturnDeclaration).DefaultValue = (e.Parameter as AbstractDeclaration).DefaultValue;
+                (Document.SingleSelectedNode.OwnedBaseNode as ReturnDeclaration).DefaultValue = ((AbstractDeclaration)(e.Parameter as AbstractDeclaration).Clone()).DefaultValue;
                 RaiseDerivedPropertyChanges("OwnedNode");
                 ForceRefreshObjectPropertyList();
             }
