@@ -91,6 +91,19 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Tests
         }
 
         [Fact]
+        public void DeletedVariableLeavesTheTreeAndMarksTheDocumentUnsaved()
+        {
+            this.ui.OpenCommandExecuted(this.WriteSequence("in.nivsseq"));
+            var doc = Assert.IsType<StimulusDocumentViewModel>(Assert.Single(this.ui.Documents));
+            var locals = doc.VariablesAsList[2];
+
+            Assert.Single(locals.Children).Remove();
+            Assert.Empty(locals.Children);
+            Assert.Empty(((RealTimeSequence)doc.OwnedBaseNode).Variables.LocalVariables.Children);
+            Assert.True(doc.UnsavedChanges);
+        }
+
+        [Fact]
         public void TemplateOpensAsUnsavedUntitledDocument()
         {
             string path = this.WriteSequence("t.nivsseqt");
