@@ -51,6 +51,13 @@ namespace NationalInstruments.VeriStand.CommonUI
         public static readonly Uri Uri_Ribbon_Save = Glyph("Ribbon", "Save");
         public static readonly Uri Uri_Ribbon_SaveAll = Glyph("Ribbon", "SaveAll");
         public static readonly Uri Uri_Ribbon_Help = Glyph("Ribbon", "Help");
+        public static readonly Uri Uri_Ribbon_Run = Glyph("Ribbon", "Run");
+        public static readonly Uri Uri_Ribbon_RunSingleStep = Glyph("Ribbon", "RunSingleStep");
+        public static readonly Uri Uri_Ribbon_Pause = Glyph("Ribbon", "Pause");
+        public static readonly Uri Uri_Ribbon_Stop = Glyph("Ribbon", "Stop");
+        public static readonly Uri Uri_Ribbon_Compile = Glyph("Ribbon", "Compile");
+        public static readonly Uri Uri_Ribbon_AddReference = Glyph("Ribbon", "AddReference");
+        public static readonly Uri Uri_Ribbon_Delete = Glyph("Ribbon", "Delete");
         public static readonly Uri Uri_ContextMenu_AddReference = Glyph("ContextMenu", "AddReference");
         public static readonly Uri Uri_ContextMenu_ImportFromFile = Glyph("ContextMenu", "ImportFromFile");
         public static readonly Uri Uri_Glyph_ContextMenu_ExpandAll = Glyph("ContextMenu", "ExpandAll");
