@@ -225,7 +225,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             // because neither has side effects.
             if (CurrentTree != null & CurrentTree != tree)
             {
-                Document.DeselectAllNodes();
+                Document?.DeselectAllNodes();
                 CurrentTree.TreeViewItemMouseDown -= CurrentTree_MouseDownEvent;
             }
 
@@ -1116,7 +1116,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 case "ShowReferenceLineNumbers":
                     // Any of the three line-number options triggers renumbering, but only while
                     // code line numbers are shown.
-                    if (SPEOptions.Instance.ShowCodeLineNumbers)
+                    if (SPEOptions.Instance.ShowCodeLineNumbers && Document != null)
                     {
                         Document.UpdateInstructionLineNumberOfAllBaseNodeViewModels();
                     }
