@@ -527,7 +527,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 do
                 {
                     MsgDialogResults result = documentWindowData.CloseDocumentCommandExecuted(documentWindowData.Documents[0]);
-                    if (MsgDialogResults.Button3 == result || MsgDialogResults.Cancel == result) // User has clicked on Cancel or No to save documents prompt
+                    if (MsgDialogResults.Button3 == result || MsgDialogResults.Cancel == result || MsgDialogResults.Closed == result) // User has clicked on Cancel or No to save documents prompt, or Cancel to the running profile prompt
                     {
                         e.Cancel = true;
                         break;
