@@ -483,7 +483,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
             if (EnvironmentUtilities.IsValidCommandLineArgumentKey(K_Token_SDF))
             {
-                SPEOptions.Instance.MostRecentProjectOrSdfFile = EnvironmentUtilities.GetCommandLineArgumentValueFromKey(K_Token_SDF);
+                SPEOptions.Instance.MostRecentProjectOrSdfFile = Path.GetFullPath(EnvironmentUtilities.GetCommandLineArgumentValueFromKey(K_Token_SDF));
                 Debugging.Print2Screen(EnvironmentUtilities.GetCommandLineArgumentValueFromKey(K_Token_SDF));
             }
 
@@ -496,7 +496,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 {
                     if (File.Exists(file))
                     {
-                        documentWindowData.OpenCommandExecuted(file);
+                        documentWindowData.OpenCommandExecuted(Path.GetFullPath(file));
                     }
                 }
             }
