@@ -212,6 +212,8 @@ namespace Divelements.SandDock
                 optionsButton.Click += (s, e) => ShowControls(window, optionsButton);
                 DockPanel.SetDock(optionsButton, Dock.Top);
                 Window frame = new Window { Owner = Window.GetWindow(this), Width = 320, Height = 400, ShowInTaskbar = false };
+                // The frame is a tree of its own, so it takes the owner's command bindings: commands and their keys reach them as from a docked window.
+                frame.CommandBindings.AddRange(frame.Owner.CommandBindings);
                 frame.Content = new DockPanel { Children = { optionsButton, window } };
                 frame.SetBinding(Window.TitleProperty, new Binding("Title") { Source = window });
                 frame.Activated += (s, e) => Activate(window);
