@@ -67,7 +67,8 @@ namespace NationalInstruments.VeriStand.CommonUI
 
         public void SaveAttributesToINI()
         {
-            File.WriteAllLines(SettingsFile, values.Select(pair => pair.Key + "=" + pair.Value));
+            // BusyCursor is a state of the moment, not an option, so it stays out of the file.
+            File.WriteAllLines(SettingsFile, values.Where(pair => pair.Key != nameof(BusyCursor)).Select(pair => pair.Key + "=" + pair.Value));
         }
 
         /// <summary>Puts the file first in the comma-separated recent-file list.</summary>
