@@ -483,7 +483,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
             if (EnvironmentUtilities.IsValidCommandLineArgumentKey(K_Token_SDF))
             {
-                SPEOptions.Instance.MostRecentProjectOrSdfFile = EnvironmentUtilities.GetCommandLineArgumentValueFromKey(K_Token_SDF);
+                SPEOptions.Instance.MostRecentProjectOrSdfFile = Path.GetFullPath(EnvironmentUtilities.GetCommandLineArgumentValueFromKey(K_Token_SDF));
                 Debugging.Print2Screen(EnvironmentUtilities.GetCommandLineArgumentValueFromKey(K_Token_SDF));
             }
 
@@ -496,7 +496,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 {
                     if (File.Exists(file))
                     {
-                        documentWindowData.OpenCommandExecuted(file);
+                        documentWindowData.OpenCommandExecuted(Path.GetFullPath(file));
                     }
                 }
             }
@@ -527,7 +527,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 do
                 {
                     MsgDialogResults result = documentWindowData.CloseDocumentCommandExecuted(documentWindowData.Documents[0]);
-                    if (MsgDialogResults.Button3 == result || MsgDialogResults.Cancel == result) // User has clicked on Cancel or No to save documents prompt
+                    if (MsgDialogResults.Button3 == result || MsgDialogResults.Cancel == result || MsgDialogResults.Closed == result) // User has clicked on Cancel or No to save documents prompt, or Cancel to the running profile prompt
                     {
                         e.Cancel = true;
                         break;
