@@ -1,8 +1,10 @@
 // Stand-in for the host platform's typed data values (scalars, arrays, imported file channels).
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace NationalInstruments.VeriStand.Data
 {
@@ -233,11 +235,14 @@ namespace NationalInstruments.VeriStand.Data
     {
     }
 
-    // Where an imported array's values come from: a channel of a data file.
-    public class FileChannelValueSettings : DataResource
+    // Where an imported array's values come from: a channel of a data file; no DataResource, so the
+    // property grid's data resource rows (call step parameters) do not take the imported-channel indicator.
+    public class FileChannelValueSettings : INotifyPropertyChanged
     {
         private string filePath, groupName, channelName;
         private long length, startIndex;
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         public string FilePath { get => filePath; set => Set(ref filePath, value); }
 
@@ -249,13 +254,22 @@ namespace NationalInstruments.VeriStand.Data
 
         public long StartIndex { get => startIndex; set => Set(ref startIndex, value); }
 
-        internal override string Text
+        internal string Text
         {
             get => string.Join("|", FilePath, GroupName, ChannelName, Length, StartIndex);
             set
             {
                 string[] parts = value.Split('|');
                 (FilePath, GroupName, ChannelName, Length, StartIndex) = (parts[0], parts[1], parts[2], long.Parse(parts[3]), long.Parse(parts[4]));
+            }
+        }
+
+        private void Set<T>(ref T field, T value, [CallerMemberName] string name = null)
+        {
+            if (!Equals(field, value))
+            {
+                field = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
             }
         }
     }
