@@ -90,7 +90,12 @@ namespace NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi
     public class ParameterDeclaration : AbstractDeclaration
     {
         private EvaluationMethod evaluationMethod;
-        private SystemDefinitionChannelResource defaultAssignment = new SystemDefinitionChannelResource();
+        private SystemDefinitionChannelResource defaultAssignment;
+
+        public ParameterDeclaration()
+        {
+            DefaultAssignment = new SystemDefinitionChannelResource();
+        }
 
         [PropertyUIDisplay("Evaluation Method")]
         public EvaluationMethod EvaluationMethod
@@ -100,12 +105,23 @@ namespace NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi
         }
 
         // The channel a caller's parameter defaults to; an empty channel means the default value.
+        // Changes of the channel path are reported as a change of DefaultAssignment.
         [PropertyUIDisplay("Default Assignment")]
         public SystemDefinitionChannelResource DefaultAssignment
         {
             get => defaultAssignment;
-            set => Set(ref defaultAssignment, value);
+            set
+            {
+                if (defaultAssignment != null)
+                {
+                    defaultAssignment.PropertyChanged -= DefaultAssignmentChanged;
+                }
+                Set(ref defaultAssignment, value);
+                defaultAssignment.PropertyChanged += DefaultAssignmentChanged;
+            }
         }
+
+        private void DefaultAssignmentChanged(object sender, PropertyChangedEventArgs e) => OnPropertyChanged(nameof(DefaultAssignment));
 
         public static explicit operator ParameterDeclaration(LocalDeclaration from) => Convert<ParameterDeclaration>(from);
 

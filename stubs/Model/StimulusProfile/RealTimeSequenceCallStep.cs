@@ -1,5 +1,6 @@
 // Stand-in for the host platform's stimulus profile step that calls a real-time sequence.
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using NationalInstruments.VeriStand.Data;
 using NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi;
@@ -90,15 +91,23 @@ namespace NationalInstruments.VeriStand.StimulusProfileDefinitionApi
         public RealTimeSequenceCallParameterAssignment(string parameterName, DataResource value)
         {
             this.ParameterName = parameterName;
-            this.value = value?.Clone();
+            this.Value = value?.Clone();
         }
 
         public string ParameterName { get; set; }
 
+        // Changes inside the held value are reported as a change of Value.
         public DataResource Value
         {
             get { return this.value; }
-            set { this.Set(ref this.value, value); }
+            set
+            {
+                this.value?.PropertyChanged -= this.ValueChanged;
+                this.Set(ref this.value, value);
+                this.value?.PropertyChanged += this.ValueChanged;
+            }
         }
+
+        private void ValueChanged(object sender, PropertyChangedEventArgs e) => this.OnPropertyChanged(nameof(this.Value));
     }
 }
