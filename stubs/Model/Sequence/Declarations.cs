@@ -167,8 +167,11 @@ namespace NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi
             get => channelType;
             set
             {
-                Set(ref channelType, value);
-                DefaultValue = value == ChannelSizeType.Scalar ? new DoubleValue() : new DoubleValueArray();
+                if (channelType != value)
+                {
+                    Set(ref channelType, value);
+                    DefaultValue = value == ChannelSizeType.Scalar ? new DoubleValue() : new DoubleValueArray();
+                }
             }
         }
 
