@@ -294,11 +294,6 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     else if (OwnedNode is LocalDeclaration || OwnedNode is ReturnDeclaration)
                     {
                         AbstractDeclaration declaration = OwnedNode as AbstractDeclaration;
-                        if (OwnedNode is ReturnDeclaration)
-                        {
-                            builder.Append(GetString(ResXKeys.ReturnVariable));
-                        }
-
                         if (declaration.DefaultValue is ImportedDoubleValueArray)
                         {
                             builder.Append(declaration.Identifier);

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace NationalInstruments.VeriStand.StimulusEditor.Tests
 {
-    /// <summary>Jobs 7-10 and 15: new, open, template, save, references, through StimulusProfileUIData and the caches.</summary>
+    /// <summary>Jobs 7-10, 14 and 15: new, open, template, save, variables, references, through StimulusProfileUIData and the caches.</summary>
     public class DocumentTests : TestFiles
     {
         private readonly StimulusProfileUIData ui = new StimulusProfileUIData();
@@ -101,6 +101,19 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Tests
             Assert.Empty(locals.Children);
             Assert.Empty(((RealTimeSequence)doc.OwnedBaseNode).Variables.LocalVariables.Children);
             Assert.True(doc.UnsavedChanges);
+        }
+
+        [Fact]
+        public void ReturnValueShowsItsLabelOnce()
+        {
+            this.ui.OpenCommandExecuted(this.WriteSequence("in.nivsseq"));
+            var doc = Assert.IsType<StimulusDocumentViewModel>(Assert.Single(this.ui.Documents));
+            var declaration = ((RealTimeSequence)doc.OwnedBaseNode).Variables.ReturnType;
+            var returnValue = doc.FindBaseNodeViewModelFromOwnedNodeDeep(declaration);
+
+            declaration.Identifier = "Pass";
+            declaration.DefaultValue = new BooleanValue(false);
+            Assert.Equal("Return Value Pass = false", returnValue.DisplayName);
         }
 
         [Fact]
