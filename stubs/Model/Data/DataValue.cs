@@ -8,11 +8,12 @@ using System.Runtime.CompilerServices;
 
 namespace NationalInstruments.VeriStand.Data
 {
+    // Void is None: a void value has no data type, so only the return value's menus offer it.
     public enum DataType
     {
         None,
+        Void = None,
         Empty,
-        Void,
         Boolean,
         Double,
         Int32,
