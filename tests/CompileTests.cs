@@ -78,6 +78,22 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Tests
         }
 
         [Fact]
+        public void CompileReportsEachExpressionThatDoesNotParseAtItsNode()
+        {
+            this.ui.OpenCommandExecuted(this.WriteSequence("clean.nivsseq", null, "count = -abs(count) + (count - 1) * 2"));
+            this.ui.OpenCommandExecuted(this.WriteSequence("equals.nivsseq", null, "count = = 1"));
+            this.ui.OpenCommandExecuted(this.WriteSequence("unknown.nivsseq", null, "count + #"));
+
+            Assert.True(this.Compile(), "the compile did not end");
+
+            var results = this.ui.CompilationResults;
+            Assert.Equal(2, results.Count);
+            Assert.All(results, r => Assert.Equal(CompilationEventCode.InvalidExpression, r.CompilationEvent.Code));
+            Assert.All(results, r => Assert.IsType<Expression>(r.Node.OwnedBaseNode));
+            Assert.DoesNotContain(results, r => r.Node.Document == this.ui.Documents[0]);
+        }
+
+        [Fact]
         public void IdleProfileOrSequenceCannotBePausedStoppedOrAborted()
         {
             // Every later state change reaches Application.Current.Dispatcher (WPF): only the idle state is checked here.

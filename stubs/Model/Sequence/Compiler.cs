@@ -19,7 +19,8 @@ namespace NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi
         InvalidFile = 1002,
         DuplicateIdentifier = 1003,
         UndeclaredIdentifier = 1004,
-        EmptyExpression = 1005
+        EmptyExpression = 1005,
+        InvalidExpression = 1006
     }
 
     public class CompilationEvent
@@ -130,11 +131,17 @@ namespace NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi
             names.UnionWith(sequence.Code.Descendants().OfType<VariableLoop>().Select(l => l.LoopVariable));
             foreach (Expression expression in sequence.Code.Descendants().OfType<Expression>())
             {
+                List<KeyValuePair<string, string>> tokens = Utilities.ParseExpression(expression.ExpressionString);
+                int next = 0;
                 if (string.IsNullOrWhiteSpace(expression.ExpressionString))
                 {
                     events.Add(new CompilationEvent(expression.Parent is Block ? CompilationEventType.Warning : CompilationEventType.Error, CompilationEventCode.EmptyExpression, "The expression is empty.", path, expression));
                 }
-                foreach (KeyValuePair<string, string> token in Utilities.ParseExpression(expression.ExpressionString).Where(t => t.Key == "Identifier" && !names.Contains(t.Value)))
+                else if (!Parses(tokens, ref next, null))
+                {
+                    events.Add(new CompilationEvent(CompilationEventType.Error, CompilationEventCode.InvalidExpression, "The expression does not parse.", path, expression));
+                }
+                foreach (KeyValuePair<string, string> token in tokens.Where(t => t.Key == "Identifier" && !names.Contains(t.Value)))
                 {
                     events.Add(new CompilationEvent(CompilationEventType.Error, CompilationEventCode.UndeclaredIdentifier, "The name " + token.Value + " is not declared.", path, expression));
                 }
@@ -149,5 +156,40 @@ namespace NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi
                 }
             }
         }
+
+        // Reads tokens from next on: prefix -, ! or ~, an operand (a number, a name or a parenthesised expression) with its
+        // calls f(a, b) or f() and indexes a[i], then a binary operator and again, then the closing token (null: the end).
+        private static bool Parses(List<KeyValuePair<string, string>> tokens, ref int next, string close)
+        {
+            while (Is(tokens, next, "-", "!", "~"))
+            {
+                next++;
+            }
+            bool named = !Is(tokens, next, "(");
+            if (named && (next == tokens.Count || tokens[next].Key == "Operator" || tokens[next++].Key == "Unknown"))
+            {
+                return false;
+            }
+            while (Is(tokens, next, "(", "["))
+            {
+                string inner = tokens[next++].Value == "(" ? ")" : "]";
+                if (named && inner == ")" && Is(tokens, next, ")"))
+                {
+                    next++;
+                }
+                else if (!Parses(tokens, ref next, inner))
+                {
+                    return false;
+                }
+            }
+            if (next < tokens.Count && tokens[next].Key == "Operator" && !"()[]!~".Contains(tokens[next].Value) && (close != null || tokens[next].Value != ","))
+            {
+                next++;
+                return Parses(tokens, ref next, close);
+            }
+            return close == null ? next == tokens.Count : Is(tokens, next++, close);
+        }
+
+        private static bool Is(List<KeyValuePair<string, string>> tokens, int index, params string[] texts) => index < tokens.Count && texts.Contains(tokens[index].Value);
     }
 }
