@@ -46,13 +46,13 @@ namespace NationalInstruments.VeriStand.CommonUI
 
     /// <summary>
     /// The command line: "Key=Value" arguments (a key is a plain word, compared without case, e.g. Gateway=host
-    /// SDFPath=/path/system.nivssdf), and any other argument is a value without a key (e.g. a document path).
+    /// SDFPath=/path/system.nivssdf; a key with an empty value is not valid), and any other argument is a value without a key (e.g. a document path).
     /// </summary>
     public static class EnvironmentUtilities
     {
         public static bool IsValidCommandLineArgumentKey(string key)
         {
-            return GetCommandLineArgumentValueFromKey(key) != null;
+            return !string.IsNullOrWhiteSpace(GetCommandLineArgumentValueFromKey(key));
         }
 
         public static string GetCommandLineArgumentValueFromKey(string key)
