@@ -349,10 +349,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         /// </summary>
         public override void Dispose()
         {
-            // Detaches the two engine handlers added in the constructor so the profile no longer
+            // Detaches the engine handlers added in the constructor so the profile no longer
             // calls into a disposed model.
             this.ownedStimulusProfile.ExecuteCompleted -= this.ExecuteCompleted;
             this.ownedStimulusProfile.ProgressChanged -= this.ExecutionProgressChanged;
+            this.ownedStimulusProfile.PropertyChanged -= this.ownedStimulusProfile_PropertyChanged;
             this.documentAsList?.Clear();
             this.documentAsList = null;
 
