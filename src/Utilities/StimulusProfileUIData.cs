@@ -200,13 +200,12 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
             }
 
             string extension = Path.GetExtension(file);
-            // A path containing '*' carries a tag after the extension. Only the last character is
-            // cut, so ".nivsstimprof*" gives ".nivsstimprof". A longer tag keeps the extra text
-            // and falls through to Process.Start.
+            // A path containing '*' carries a tag after the extension. The extension is cut at the
+            // '*', so ".nivsstimprof*" and ".nivsstimprof*Runtime" both give ".nivsstimprof".
             if (file.Contains("*"))
             {
                 // Special case to accomodate for tags in the file extension. example: .nivsstimprof*Runtime
-                extension = extension.Substring(0, extension.Length - 1);
+                extension = extension.Substring(0, extension.IndexOf('*'));
             }
 
             if (extension == ".nivsseq"
