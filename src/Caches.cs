@@ -207,7 +207,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 try
                 {
                     // sdf file is set
-                    if (Path.GetExtension(SPEOptions.Instance.MostRecentProjectOrSdfFile) == ".nivssdf")
+                    if (string.Equals(Path.GetExtension(SPEOptions.Instance.MostRecentProjectOrSdfFile), ".nivssdf", StringComparison.OrdinalIgnoreCase))
                     {
                         SDF = new SystemDefinition(SPEOptions.Instance.MostRecentProjectOrSdfFile);
                     }
