@@ -33,7 +33,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 if (step != value)
                 {
                     step = value;
-                    NotifyPropertyChanged("StepName");
+                    NotifyPropertyChanged(nameof(Step));
                 }
             }
         }
