@@ -545,10 +545,15 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
                     foreach (DocumentViewModel editor in this.compiledDocuments)
                     {
                         // Only the Stimulus cache is released here, even when the document came
-                        // from another cache. Entries it does not hold are skipped.
+                        // from another cache. A temporary wrapper of a sequence with no file is
+                        // held by no cache and still open: it is disposed. Other entries are skipped.
                         if (Caches.Instance.Stimulus.IsDocumentLoaded(editor))
                         {
                             Caches.Instance.Stimulus.ReleaseDocument(editor);
+                        }
+                        else if (!editor.IsDocumentClosed && !Caches.Instance.StimulusProfile.IsDocumentLoaded(editor))
+                        {
+                            editor.Dispose();
                         }
                     }
 
