@@ -129,9 +129,10 @@ namespace NationalInstruments.VeriStand.StimulusEditor {
                     UI_SDFBrowser.StartNode = Caches.Instance.SDF.Root.BaseNodeType;
 
                 // Pre-checks the tree nodes that match the current paths. An empty path, or one
-                // not found in the loaded system definition, is silently left unchecked.
+                // not found in the loaded system definition, is silently left unchecked; a null
+                // Value checks nothing.
                 List<BaseNodeType> checkedNodes = new List<BaseNodeType>();
-                foreach (SystemDefinitionChannelResource channel in this.Value)
+                foreach (SystemDefinitionChannelResource channel in this.Value ?? new SystemDefinitionChannelResource[0])
                 {
                     BaseNode tempNode; 
                     if(!String.IsNullOrEmpty(channel.Channel) && Caches.Instance.SDF.Root.FindNodeByPath(channel.Channel, out tempNode))
