@@ -116,7 +116,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             var newItems = e.NewValue as IEnumerable<ObjectPropertyItem>;
 
             var nonParameterItems = newItems == null ? null : newItems.Where(o => o.Group != "Parameters");
-            var parameterItems = newItems == null ? null : newItems.Where(o => o.Group == "Parameters");
+            var parameterItems = newItems == null ? Enumerable.Empty<ObjectPropertyItem>() : newItems.Where(o => o.Group == "Parameters");
 
             if (nonParameterItems != null)
             {
@@ -131,8 +131,8 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 viewer.UI_OPV_ListBox.ItemsSource = null;
             }
 
-            // When new items are null the parameter list is left as it was, neither cleared nor
-            // hidden.
+            // Null items count as items without parameters, so the parameter list is cleared and
+            // hidden with the main list.
             if (parameterItems != null)
             {
                 if (parameterItems.Any())
