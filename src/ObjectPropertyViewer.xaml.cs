@@ -122,9 +122,6 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             {
                 viewer.UI_OPV_ListBox.ItemsSource = nonParameterItems;
                 viewer.sortingGrouping.View = CollectionViewSource.GetDefaultView(nonParameterItems);
-                // Reapplies the current search filter to the new view and refreshes the hint
-                // brush.
-                viewer.AddKeywordFilter();
             }
             else
             {
@@ -149,6 +146,10 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     viewer.ParameterHeader.Visibility = Visibility.Collapsed;
                 }
             }
+
+            // Reapplies the current search filter once both new views are in place, and refreshes
+            // the hint brush.
+            viewer.AddKeywordFilter();
         }
 
         /// <summary>
