@@ -142,6 +142,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 else
                 {
                     viewer.UI_Parameters_ListBox.ItemsSource = null;
+                    viewer.parameterGrouping.View = null;
                     viewer.UI_Parameters_ListBox.Visibility = Visibility.Collapsed;
                     viewer.ParameterHeader.Visibility = Visibility.Collapsed;
                 }
