@@ -176,17 +176,16 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     }
                 }
 
-                // short properties use the UInt32 templates, and ushort further down uses the
-                // Int32 templates, so the editor range is not the type's own range.
+                // Each integer type gets the templates of its own size and sign.
                 if (itemAsProperty.Type.IsAssignableFrom(typeof(short)))
                 {
                     if (itemAsProperty.IsWritable)
                     {
-                        return this.Control_UInt32DataTemplate;
+                        return this.Control_Int16DataTemplate;
                     }
                     else
                     {
-                        return this.Indicator_UInt32DataTemplate;
+                        return this.Indicator_Int16DataTemplate;
                     }
                 }
 
@@ -242,11 +241,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 {
                     if (itemAsProperty.IsWritable)
                     {
-                        return this.Control_Int32DataTemplate;
+                        return this.Control_UInt16DataTemplate;
                     }
                     else
                     {
-                        return this.Indicator_Int32DataTemplate;
+                        return this.Indicator_UInt16DataTemplate;
                     }
                 }
 
