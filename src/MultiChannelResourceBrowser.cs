@@ -75,12 +75,12 @@ namespace NationalInstruments.VeriStand.StimulusEditor {
         public String ValueAsString
         {
             // Joins channel paths with "\n" and adds no trailing separator. For example, channels
-            // "A" and "B" give "A\nB".
+            // "A" and "B" give "A\nB". A null Value gives an empty string.
             get 
             {
                 StringBuilder concatString = new StringBuilder();
                 bool first = true;
-                foreach(SystemDefinitionChannelResource channel in this.Value)
+                foreach(SystemDefinitionChannelResource channel in this.Value ?? new SystemDefinitionChannelResource[0])
                 {
                     if (first)
                     {
