@@ -193,8 +193,8 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     foreach (ObjectPropertyItem newItem in e.NewItems)
                     {
                         newItem.PropertyChanged += new PropertyChangedEventHandler(PropItem_PropertyChanged);
-                        // OPV items are tracked only while the list exists, and Reset never clears
-                        // them, so entries from earlier fills stay in the list.
+                        // OPV items are tracked only while the list exists; ClearItems empties it
+                        // along with the items, so only the current fill is tracked.
                         if (opvValueChangeList != null && newItem.HasOPVValueChangeFlag)
                         {
                             opvValueChangeList.Add(newItem);
@@ -218,6 +218,10 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             // attached to the disposed items.
             ObjectPropertyItem[] itemArray = this.ToArray();
             base.ClearItems();
+            if (opvValueChangeList != null)
+            {
+                opvValueChangeList.Clear();
+            }
             foreach (var item in itemArray)
             {
                 item.Dispose();
