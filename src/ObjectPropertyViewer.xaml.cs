@@ -116,23 +116,20 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             var newItems = e.NewValue as IEnumerable<ObjectPropertyItem>;
 
             var nonParameterItems = newItems == null ? null : newItems.Where(o => o.Group != "Parameters");
-            var parameterItems = newItems == null ? null : newItems.Where(o => o.Group == "Parameters");
+            var parameterItems = newItems == null ? Enumerable.Empty<ObjectPropertyItem>() : newItems.Where(o => o.Group == "Parameters");
 
             if (nonParameterItems != null)
             {
                 viewer.UI_OPV_ListBox.ItemsSource = nonParameterItems;
                 viewer.sortingGrouping.View = CollectionViewSource.GetDefaultView(nonParameterItems);
-                // Reapplies the current search filter to the new view and refreshes the hint
-                // brush.
-                viewer.AddKeywordFilter();
             }
             else
             {
                 viewer.UI_OPV_ListBox.ItemsSource = null;
             }
 
-            // When new items are null the parameter list is left as it was, neither cleared nor
-            // hidden.
+            // Null items count as items without parameters, so the parameter list is cleared and
+            // hidden with the main list.
             if (parameterItems != null)
             {
                 if (parameterItems.Any())
@@ -145,10 +142,15 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 else
                 {
                     viewer.UI_Parameters_ListBox.ItemsSource = null;
+                    viewer.parameterGrouping.View = null;
                     viewer.UI_Parameters_ListBox.Visibility = Visibility.Collapsed;
                     viewer.ParameterHeader.Visibility = Visibility.Collapsed;
                 }
             }
+
+            // Reapplies the current search filter once both new views are in place, and refreshes
+            // the hint brush.
+            viewer.AddKeywordFilter();
         }
 
         /// <summary>
