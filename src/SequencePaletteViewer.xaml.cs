@@ -217,9 +217,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 return;
             }
 
-            // GetAttributes needs the new path to exist. It throws if the file has already moved
-            // again.
-            if ((File.GetAttributes(e.FullPath) & FileAttributes.Directory) != FileAttributes.Directory) //we don't care about directories. We only worry about files.
+            // A new path that no longer exists, because the file has already moved again or been
+            // deleted, counts as a file.
+            if (!Directory.Exists(e.FullPath)) //we don't care about directories. We only worry about files.
             {
                 // Unlike FilesFolderChangedHelper, these extension checks do not lowercase the
                 // name.
@@ -244,7 +244,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             // path. The last segment loses its extension for files, because display names are
             // stored without it.
             string[] relativePath = e.OldName.Split(Path.DirectorySeparatorChar);
-            if ((File.GetAttributes(e.FullPath) & FileAttributes.Directory) != FileAttributes.Directory)
+            if (!Directory.Exists(e.FullPath))
                 relativePath[relativePath.Length - 1] = Path.GetFileNameWithoutExtension(e.OldName);
 
             try
