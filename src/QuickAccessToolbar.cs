@@ -80,16 +80,23 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         public static void LoadQatItems(RibbonQuickAccessToolBar qat, System.Windows.Controls.Ribbon.Ribbon ribbon)
         {
             List<QatData> QatDataList = null;
-            // A malformed file makes Deserialize throw out of this method, because only the
-            // building of items below is inside the try.
+            // A truncated or malformed file leaves the list null, so the default layout is
+            // loaded instead.
             if (File.Exists(qatFileName))
             {
-                XmlReaderSettings qatXmlReaderSettings = new XmlReaderSettings();
-                using (XmlReader qatXmlReader = XmlReader.Create(qatFileName, qatXmlReaderSettings))
-                {    
-                    // Deserialize from the serialized xml file
-                    XmlSerializer serializer = new XmlSerializer(typeof(List<QatData>));
-                    QatDataList = (List<QatData>)serializer.Deserialize(qatXmlReader);
+                try
+                {
+                    XmlReaderSettings qatXmlReaderSettings = new XmlReaderSettings();
+                    using (XmlReader qatXmlReader = XmlReader.Create(qatFileName, qatXmlReaderSettings))
+                    {    
+                        // Deserialize from the serialized xml file
+                        XmlSerializer serializer = new XmlSerializer(typeof(List<QatData>));
+                        QatDataList = (List<QatData>)serializer.Deserialize(qatXmlReader);
+                    }
+                }
+                catch (InvalidOperationException)
+                {
+                    QatDataList = null;
                 }
             }
 
