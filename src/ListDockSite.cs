@@ -282,11 +282,13 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             {
                 RemoveWindow(window);
             }
-            // Each document is appended in collection order. The collection is enumerated
-            // directly, so it must not be null here.
-            foreach (IDocumentTitle doc in documents)
+            // Each document is appended in collection order. A null collection leaves no windows.
+            if (documents != null)
             {
-                AddDocument(doc, -1);
+                foreach (IDocumentTitle doc in documents)
+                {
+                    AddDocument(doc, -1);
+                }
             }
         }
 
