@@ -37,11 +37,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         /// Controls the CurrentDocumentPath property which is a dependency property.
         /// This is the full path including the folder and folder name.
         /// </summary>
-        public DocumentViewModel CurrentDocumentPath
+        public string CurrentDocumentPath
         {
             get
             {
-                return (DocumentViewModel)GetValue(CurrentDocumentPathProperty);
+                return (string)GetValue(CurrentDocumentPathProperty);
             }
             set
             {
