@@ -492,9 +492,13 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 };
 
                 // RunWorkerCompleted runs on the thread that started the worker, so the move into
-                // paletteFolder happens there.
-                _backgroundWorker.RunWorkerCompleted += delegate
+                // paletteFolder happens there. A scan of the current document's folder that a newer
+                // scan or a clear has cancelled merges nothing and leaves the watcher and the busy
+                // animation to them; the library scans started at construction always merge.
+                _backgroundWorker.RunWorkerCompleted += delegate(object sender, RunWorkerCompletedEventArgs e)
                 {
+                    if (((BackgroundWorker)sender).CancellationPending && watcher == _currentDocumentWatcher)
+                        return;
                     if (tempFolder != null && tempFolder.Children != null)
                     {
                         foreach (var childItem in tempFolder.Children.ToArray())
