@@ -472,6 +472,10 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     childItem.Remove();
                     paletteFolder.Append(childItem);
                 }
+                if (enabledWatcherEvents)
+                {
+                    watcher.EnableRaisingEvents = true;
+                }
                 paletteFolder.RunBusyAnimation = false;
             }
             else
@@ -507,9 +511,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                             paletteFolder.Append(childItem);
                         }
 
-                        // Watcher events are enabled only after the scanned items are merged. This
-                        // keeps Created events from racing the initial load. The synchronous
-                        // branch does not enable them.
+                        // Watcher events are enabled only after the scanned items are merged, as in
+                        // the synchronous branch. This keeps Created events from racing the initial
+                        // load.
                         if (enabledWatcherEvents)
                         {
                             watcher.EnableRaisingEvents = true;
@@ -554,16 +558,16 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     _currentDocumentWatcher.EnableRaisingEvents = false;
                     _currentDocumentFolder.Clear();
 
+                    // Path is set before the scan, which re-enables events once its items are
+                    // merged: at once when synchronous, when the worker completes otherwise.
+                    _currentDocumentWatcher.Path = newFolderPath;
+
                     PopulateWithFolder(newFolderPath,
                                        _currentDocumentFolder,
                                        _currentDocumentWatcher,
                                        true, //I REALLY don't want to pass this 
                                        SPEOptions.Instance.AutoPopulatingFolderDeepness,
                                        SPEOptions.Instance.AutoPopulatingFolderAsynchronously);
-
-                    // Path is set after the scan starts. In the async case events are re-enabled
-                    // only when the worker completes.
-                    _currentDocumentWatcher.Path = newFolderPath;
                 }
             }
             else
