@@ -196,14 +196,14 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     {
                         for (int i = 0; i < count; i++)
                         {
-                            documentWindows.Move(e.OldStartingIndex + i + i, e.NewStartingIndex + i);
+                            documentWindows.Move(e.OldStartingIndex + i, e.NewStartingIndex + i);
                         }
                     }
                     else
                     {
                         for (int i = 0; i < count; i++)
                         {
-                            documentWindows.Move(e.OldStartingIndex, e.NewStartingIndex + i);
+                            documentWindows.Move(e.OldStartingIndex, e.NewStartingIndex + count - 1);
                         }
                     }
                     break;
