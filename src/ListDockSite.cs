@@ -87,7 +87,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 if (lastActiveDocumentWindow != value)
                 {
                     lastActiveDocumentWindow = value;
-                    NotifyPropertyChanged("LastActiveDocument");
+                    NotifyPropertyChanged("LastActiveDocumentWindow");
                 }
             }
         }
