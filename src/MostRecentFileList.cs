@@ -155,9 +155,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         /// <param name="mostRecentFiles">The most recent files.</param>
         private static void UpdateMostRecentFileList(MostRecentFileList obj, string mostRecentFiles)
         {
-            // A path containing a comma gets split into two entries. An empty string still yields
-            // one empty entry, which is listed with no category.
-            string[] mostRecentFilesArray = mostRecentFiles.Split(',');
+            // A path containing a comma gets split into two entries. Empty entries are dropped,
+            // so an empty string lists no files.
+            string[] mostRecentFilesArray = mostRecentFiles.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             string category = null;
             // Clearing before adding keeps the list from piling up entries across property
             // changes.
