@@ -82,8 +82,14 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
 
         /// <summary>
-        /// Implements IDisposable; there is nothing to release.
+        /// Implements IDisposable; releases the resource manager, however the window was closed.
         /// </summary>
-        public void Dispose() { }
+        public void Dispose()
+        {
+            if (resXResourceManager != null)
+            {
+                resXResourceManager.Dispose();
+            }
+        }
     }
 }
