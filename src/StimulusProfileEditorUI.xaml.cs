@@ -1012,10 +1012,10 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             ResourceManager LayoutsResource = new ResourceManager(@"NationalInstruments.VeriStand.StimulusEditor" + ".Properties.Layouts", Assembly.GetExecutingAssembly());
             foreach (System.Collections.DictionaryEntry de in LayoutsResource.GetResourceSet(CultureInfo.InvariantCulture, true, true))
             {
-                // Each call writes every built-in layout to a new temporary file and maps the
-                // layout name to that copy. Built-in layouts are then loaded by file path, the
-                // same way as saved ones.
-                string tempFile = Path.GetTempFileName();
+                // Each call writes every built-in layout to its own file in the temp folder,
+                // overwriting the copy an earlier call wrote, and maps the layout name to that
+                // copy. Built-in layouts are then loaded by file path, the same way as saved ones.
+                string tempFile = Path.Combine(Path.GetTempPath(), "StimulusProfileEditor " + (string)de.Key + ".nivsws");
                 using (StreamWriter writer = new StreamWriter(tempFile))
                 {
                     writer.Write((string)de.Value);
