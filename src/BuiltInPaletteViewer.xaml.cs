@@ -306,7 +306,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
         public void SaveDocument(string filePath)
         {
-            this.currentRootFolder.Save(filePath);
+            // With no document open there is no palette to save.
+            if (this.currentRootFolder != null)
+            {
+                this.currentRootFolder.Save(filePath);
+            }
         }
 
         public void PromptSaveDocumentAs()
