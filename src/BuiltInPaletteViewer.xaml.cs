@@ -346,6 +346,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
         public void LoadDocument(string fileName)
         {
+            // With no document open there is no palette type to load under.
+            if (this.currentRootFolder == null)
+            {
+                return;
+            }
             PaletteRoot loadedRootFolder = new PaletteRoot();
             // The loaded root takes on the current allowed palette types before Load runs, so the
             // file is read under the same type limits.
