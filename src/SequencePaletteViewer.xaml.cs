@@ -221,11 +221,10 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             // deleted, counts as a file.
             if (!Directory.Exists(e.FullPath)) //we don't care about directories. We only worry about files.
             {
-                // Unlike FilesFolderChangedHelper, these extension checks do not lowercase the
-                // name.
-                if (_supportedFileExtensions.Contains(Path.GetExtension(e.FullPath))) //do we rename it to something we care about
+                // As in FilesFolderChangedHelper, these extension checks lowercase the name.
+                if (_supportedFileExtensions.Contains(Path.GetExtension(e.FullPath).ToLower())) //do we rename it to something we care about
                 {
-                    if (!_supportedFileExtensions.Contains(Path.GetExtension(e.OldFullPath))) //was it one of the files we care about
+                    if (!_supportedFileExtensions.Contains(Path.GetExtension(e.OldFullPath).ToLower())) //was it one of the files we care about
                     {
                         FilesFolderChangedHelper(baseFolder, WatcherChangeTypes.Created, e.FullPath, e.Name); //if it was renamed to something we care about, and wasn't a supported file before, create a new file representation
                         return;
@@ -233,7 +232,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 }
                 else //if we didn't rename it to something we care about, but did we rename something we cared about
                 {
-                    if (_supportedFileExtensions.Contains(Path.GetExtension(e.OldFullPath)))
+                    if (_supportedFileExtensions.Contains(Path.GetExtension(e.OldFullPath).ToLower()))
                     {
                         FilesFolderChangedHelper(baseFolder, WatcherChangeTypes.Deleted, e.OldFullPath, e.OldName);
                         return;
