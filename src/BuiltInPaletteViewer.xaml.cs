@@ -306,7 +306,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
         public void SaveDocument(string filePath)
         {
-            this.currentRootFolder.Save(filePath);
+            // With no document open there is no palette to save.
+            if (this.currentRootFolder != null)
+            {
+                this.currentRootFolder.Save(filePath);
+            }
         }
 
         public void PromptSaveDocumentAs()
@@ -342,6 +346,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
         public void LoadDocument(string fileName)
         {
+            // With no document open there is no palette type to load under.
+            if (this.currentRootFolder == null)
+            {
+                return;
+            }
             PaletteRoot loadedRootFolder = new PaletteRoot();
             // The loaded root takes on the current allowed palette types before Load runs, so the
             // file is read under the same type limits.

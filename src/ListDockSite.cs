@@ -87,7 +87,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 if (lastActiveDocumentWindow != value)
                 {
                     lastActiveDocumentWindow = value;
-                    NotifyPropertyChanged("LastActiveDocument");
+                    NotifyPropertyChanged("LastActiveDocumentWindow");
                 }
             }
         }
@@ -196,14 +196,14 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     {
                         for (int i = 0; i < count; i++)
                         {
-                            documentWindows.Move(e.OldStartingIndex + i + i, e.NewStartingIndex + i);
+                            documentWindows.Move(e.OldStartingIndex + i, e.NewStartingIndex + i);
                         }
                     }
                     else
                     {
                         for (int i = 0; i < count; i++)
                         {
-                            documentWindows.Move(e.OldStartingIndex, e.NewStartingIndex + i);
+                            documentWindows.Move(e.OldStartingIndex, e.NewStartingIndex + count - 1);
                         }
                     }
                     break;
@@ -282,11 +282,13 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             {
                 RemoveWindow(window);
             }
-            // Each document is appended in collection order. The collection is enumerated
-            // directly, so it must not be null here.
-            foreach (IDocumentTitle doc in documents)
+            // Each document is appended in collection order. A null collection leaves no windows.
+            if (documents != null)
             {
-                AddDocument(doc, -1);
+                foreach (IDocumentTitle doc in documents)
+                {
+                    AddDocument(doc, -1);
+                }
             }
         }
 

@@ -37,11 +37,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         /// Controls the CurrentDocumentPath property which is a dependency property.
         /// This is the full path including the folder and folder name.
         /// </summary>
-        public DocumentViewModel CurrentDocumentPath
+        public string CurrentDocumentPath
         {
             get
             {
-                return (DocumentViewModel)GetValue(CurrentDocumentPathProperty);
+                return (string)GetValue(CurrentDocumentPathProperty);
             }
             set
             {
@@ -217,15 +217,14 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 return;
             }
 
-            // GetAttributes needs the new path to exist. It throws if the file has already moved
-            // again.
-            if ((File.GetAttributes(e.FullPath) & FileAttributes.Directory) != FileAttributes.Directory) //we don't care about directories. We only worry about files.
+            // A new path that no longer exists, because the file has already moved again or been
+            // deleted, counts as a file.
+            if (!Directory.Exists(e.FullPath)) //we don't care about directories. We only worry about files.
             {
-                // Unlike FilesFolderChangedHelper, these extension checks do not lowercase the
-                // name.
-                if (_supportedFileExtensions.Contains(Path.GetExtension(e.FullPath))) //do we rename it to something we care about
+                // As in FilesFolderChangedHelper, these extension checks lowercase the name.
+                if (_supportedFileExtensions.Contains(Path.GetExtension(e.FullPath).ToLower())) //do we rename it to something we care about
                 {
-                    if (!_supportedFileExtensions.Contains(Path.GetExtension(e.OldFullPath))) //was it one of the files we care about
+                    if (!_supportedFileExtensions.Contains(Path.GetExtension(e.OldFullPath).ToLower())) //was it one of the files we care about
                     {
                         FilesFolderChangedHelper(baseFolder, WatcherChangeTypes.Created, e.FullPath, e.Name); //if it was renamed to something we care about, and wasn't a supported file before, create a new file representation
                         return;
@@ -233,7 +232,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 }
                 else //if we didn't rename it to something we care about, but did we rename something we cared about
                 {
-                    if (_supportedFileExtensions.Contains(Path.GetExtension(e.OldFullPath)))
+                    if (_supportedFileExtensions.Contains(Path.GetExtension(e.OldFullPath).ToLower()))
                     {
                         FilesFolderChangedHelper(baseFolder, WatcherChangeTypes.Deleted, e.OldFullPath, e.OldName);
                         return;
@@ -244,7 +243,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             // path. The last segment loses its extension for files, because display names are
             // stored without it.
             string[] relativePath = e.OldName.Split(Path.DirectorySeparatorChar);
-            if ((File.GetAttributes(e.FullPath) & FileAttributes.Directory) != FileAttributes.Directory)
+            if (!Directory.Exists(e.FullPath))
                 relativePath[relativePath.Length - 1] = Path.GetFileNameWithoutExtension(e.OldName);
 
             try
@@ -472,6 +471,10 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     childItem.Remove();
                     paletteFolder.Append(childItem);
                 }
+                if (enabledWatcherEvents)
+                {
+                    watcher.EnableRaisingEvents = true;
+                }
                 paletteFolder.RunBusyAnimation = false;
             }
             else
@@ -492,9 +495,13 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 };
 
                 // RunWorkerCompleted runs on the thread that started the worker, so the move into
-                // paletteFolder happens there.
-                _backgroundWorker.RunWorkerCompleted += delegate
+                // paletteFolder happens there. A scan of the current document's folder that a newer
+                // scan or a clear has cancelled merges nothing and leaves the watcher and the busy
+                // animation to them; the library scans started at construction always merge.
+                _backgroundWorker.RunWorkerCompleted += delegate(object sender, RunWorkerCompletedEventArgs e)
                 {
+                    if (((BackgroundWorker)sender).CancellationPending && watcher == _currentDocumentWatcher)
+                        return;
                     if (tempFolder != null && tempFolder.Children != null)
                     {
                         foreach (var childItem in tempFolder.Children.ToArray())
@@ -503,9 +510,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                             paletteFolder.Append(childItem);
                         }
 
-                        // Watcher events are enabled only after the scanned items are merged. This
-                        // keeps Created events from racing the initial load. The synchronous
-                        // branch does not enable them.
+                        // Watcher events are enabled only after the scanned items are merged, as in
+                        // the synchronous branch. This keeps Created events from racing the initial
+                        // load.
                         if (enabledWatcherEvents)
                         {
                             watcher.EnableRaisingEvents = true;
@@ -550,16 +557,16 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     _currentDocumentWatcher.EnableRaisingEvents = false;
                     _currentDocumentFolder.Clear();
 
+                    // Path is set before the scan, which re-enables events once its items are
+                    // merged: at once when synchronous, when the worker completes otherwise.
+                    _currentDocumentWatcher.Path = newFolderPath;
+
                     PopulateWithFolder(newFolderPath,
                                        _currentDocumentFolder,
                                        _currentDocumentWatcher,
                                        true, //I REALLY don't want to pass this 
                                        SPEOptions.Instance.AutoPopulatingFolderDeepness,
                                        SPEOptions.Instance.AutoPopulatingFolderAsynchronously);
-
-                    // Path is set after the scan starts. In the async case events are re-enabled
-                    // only when the worker completes.
-                    _currentDocumentWatcher.Path = newFolderPath;
                 }
             }
             else
