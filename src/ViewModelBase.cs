@@ -117,9 +117,13 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         public virtual void Dispose()
         {
             // The handler is removed here and again by the setter below. Removing a handler that
-            // is no longer attached has no effect.
+            // is no longer attached has no effect. A view model built without a node has none to
+            // release.
             T node = this.OwnedNode;
-            node.PropertyChanged -= this.ContainedItemPropertyChanged;
+            if (node != null)
+            {
+                node.PropertyChanged -= this.ContainedItemPropertyChanged;
+            }
             node = default(T);
             this.OwnedNode = node;
         }

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -203,6 +204,17 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Tests
             cache.ReleaseDocument(doc);
             Assert.True(cache.IsDocumentLoaded(doc));
             Assert.True(cache.IsDocumentLoaded(path));
+        }
+
+        private class NodelessViewModel : ViewModelBase<INotifyPropertyChanged>
+        {
+            public override string DisplayName => string.Empty;
+        }
+
+        [Fact]
+        public void ViewModelBuiltWithoutANodeDisposes()
+        {
+            new NodelessViewModel().Dispose();
         }
     }
 }
