@@ -1128,9 +1128,8 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
         #region getters for all selected nodes
         /// <summary>
-        /// Gathers selected nodes under a node, depth first. A selected child is added twice: once
-        /// by the recursive call, which adds the child itself, and again by the check after it.
-        /// Callers that need distinct nodes must remove duplicates.
+        /// Gathers selected nodes under a node, depth first. A selected child is added once, by the
+        /// recursive call, which adds the child itself.
         /// </summary>
         private List<BaseNodeViewModel> GetSelectedNodesFromNode(BaseNodeViewModel node)
         {
@@ -1142,10 +1141,6 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             foreach (BaseNodeViewModel child in node.Children)
             {
                 selectedNodeList.AddRange(GetSelectedNodesFromNode(child));
-                if (child.IsSelectedCustomBaseNodeViewModel)
-                {
-                    selectedNodeList.Add(child);
-                }
             }
 
             return selectedNodeList;

@@ -593,14 +593,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
             foreach (BaseNodeViewModel item in this.Children)
             {
-                if (item.IsSelectedCustomBaseNodeViewModel)
-                {
-                    node.Add(item);
-                    // Only selected children are descended into. Selected nodes below an
-                    // unselected child are not returned. A selected child also returns itself from
-                    // its own call, so it appears twice.
-                    node.AddRange(item.GetSelectedBaseNodeViewModelsRecursively());
-                }
+                // Every child is descended into, and a selected child returns itself from its own
+                // call, so each selected node below this one is listed once.
+                node.AddRange(item.GetSelectedBaseNodeViewModelsRecursively());
             }
             return node;
         }

@@ -206,6 +206,21 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Tests
             Assert.True(cache.IsDocumentLoaded(path));
         }
 
+        [Fact]
+        public void SelectedNodesAreGatheredOnceFromTheWholeTree()
+        {
+            this.ui.OpenCommandExecuted(this.WriteSequence("in.nivsseq"));
+            var doc = Assert.IsType<StimulusDocumentViewModel>(Assert.Single(this.ui.Documents));
+            doc.DeselectAllNodes();
+            var variables = doc.FindBaseNodeViewModelFromOwnedNodeDeep(((RealTimeSequence)doc.OwnedBaseNode).Variables);
+            var count = Assert.Single(doc.VariablesAsList[2].Children);
+
+            // A selected child of the document, and a selected node below the unselected locals.
+            variables.IsSelectedCustomBaseNodeViewModel = true;
+            count.IsSelectedCustomBaseNodeViewModel = true;
+            Assert.Equal(new[] { variables, count }, doc.GetSelectedBaseNodeViewModelsRecursively());
+        }
+
         private class NodelessViewModel : ViewModelBase<INotifyPropertyChanged>
         {
             public override string DisplayName => string.Empty;
