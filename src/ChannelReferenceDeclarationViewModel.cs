@@ -71,9 +71,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 if (channelReferenceDeclaration != null && !String.IsNullOrEmpty(channelReferenceDeclaration.Channel.Channel) && Caches.Instance.SDF != null && Caches.Instance.SDF.Root.FindNodeByPath(channelReferenceDeclaration.Channel.Channel, out lookUpResult) && lookUpResult is SystemAPI.IChannel)
                 {
                     SystemAPI.IChannel channelInInstance = lookUpResult as SystemAPI.IChannel;
-                    // Array when either dimension exceeds 1. For example, 1x1 gives Scalar and 1x4
-                    // gives Array.
-                    channelReferenceDeclaration.ChannelType = channelInInstance.ColumnDimensions > 1 || channelInInstance.RowDimensions > 1 ? ChannelSizeType.Array : ChannelSizeType.Scalar;
+                    // Waveform when either dimension exceeds 1, as for a reference created from the
+                    // channel. For example, 1x1 gives Scalar and 1x4 gives Waveform.
+                    channelReferenceDeclaration.ChannelType = channelInInstance.ColumnDimensions > 1 || channelInInstance.RowDimensions > 1 ? ChannelSizeType.Waveform : ChannelSizeType.Scalar;
                 }
             }
         }

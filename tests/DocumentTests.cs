@@ -221,6 +221,29 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Tests
             Assert.Equal(new[] { variables, count }, doc.GetSelectedBaseNodeViewModelsRecursively());
         }
 
+        [Fact]
+        public void ReferenceMovedToAOneDimensionalChannelBecomesAWaveform()
+        {
+            this.ui.OpenCommandExecuted(this.WriteSequence("in.nivsseq"));
+            var doc = (StimulusDocumentViewModel)this.ui.Documents[0];
+            var reference = new ChannelReferenceDeclaration("speed", new SystemDefinitionChannelResource("Targets/Controller/Speed"), ChannelSizeType.Scalar);
+            ((RealTimeSequence)doc.OwnedBaseNode).Variables.ChannelReferences.AddChannelReference(reference);
+            Assert.IsType<ChannelReferenceDeclarationViewModel>(Assert.Single(doc.VariablesAsList[3].Children));
+
+            string sdf = SPEOptions.Instance.MostRecentProjectOrSdfFile;
+            SPEOptions.Instance.MostRecentProjectOrSdfFile = Path.Combine(System.AppContext.BaseDirectory, "Examples", "Example.nivssdf");
+            try
+            {
+                // The 1x64 channel, as a reference created from it would be.
+                reference.Channel.Channel = "Targets/Controller/Spectrum";
+                Assert.Equal(ChannelSizeType.Waveform, reference.ChannelType);
+            }
+            finally
+            {
+                SPEOptions.Instance.MostRecentProjectOrSdfFile = sdf;
+            }
+        }
+
         private class NodelessViewModel : ViewModelBase<INotifyPropertyChanged>
         {
             public override string DisplayName => string.Empty;
