@@ -358,6 +358,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 // translation of meaning.
                 expr = (Expression)forLoop.Iterations.Clone();
                 loopVariable = forLoop.LoopVariable;
+                forLoop.Iterations.PropertyChanged -= this.PropertyChangedForwarding;
             }
             else if (this.OwnedBaseNode is ForEachLoop)
             {
@@ -365,18 +366,21 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 autoYield = forEachLoop.AutoYield;
                 expr = (Expression)forEachLoop.ArrayExpression.Clone();
                 loopVariable = forEachLoop.LoopVariable;
+                forEachLoop.ArrayExpression.PropertyChanged -= this.PropertyChangedForwarding;
             }
             else if (this.OwnedBaseNode is WhileLoop)
             {
                 WhileLoop whileLoop = this.OwnedBaseNode as WhileLoop;
                 autoYield = whileLoop.AutoYield;
                 expr = (Expression)whileLoop.LoopTest.Clone();
+                whileLoop.LoopTest.PropertyChanged -= this.PropertyChangedForwarding;
             }
             else if (this.OwnedBaseNode is DoWhileLoop)
             {
                 DoWhileLoop doWhileLoop = this.OwnedBaseNode as DoWhileLoop;
                 autoYield = doWhileLoop.AutoYield;
                 expr = (Expression)doWhileLoop.LoopTest.Clone();
+                doWhileLoop.LoopTest.PropertyChanged -= this.PropertyChangedForwarding;
             }
 
             if ((Type)e.Parameter == typeof(ForLoop))
@@ -404,8 +408,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             // The new node goes into the parent before OwnedNode switches, so the property-change
             // notifications below already see the new tree.
             parent.ReplaceChild(this.OwnedBaseNode, replaceChild);
-            // Listeners on the old loop's expression are not moved to the new node; only this view
-            // model's reference changes.
+            // The expression listener moved above from the old loop's expression to the clone,
+            // which the new loop holds as its own expression.
+            expr.PropertyChanged += this.PropertyChangedForwarding;
             this.OwnedNode = replaceChild;
             this.RaiseDerivedPropertyChanges("OwnedNode");
             // The property grid is rebuilt because the new loop type exposes a different set of
