@@ -412,6 +412,8 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             // which the new loop holds as its own expression.
             expr.PropertyChanged += this.PropertyChangedForwarding;
             this.OwnedNode = replaceChild;
+            // The children shown now come from the new loop's Body, which holds the copies.
+            ChildOwningNode = ((AbstractLoop)this.OwnedNode).Body;
             this.RaiseDerivedPropertyChanges("OwnedNode");
             // The property grid is rebuilt because the new loop type exposes a different set of
             // properties.
