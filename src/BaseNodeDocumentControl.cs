@@ -296,12 +296,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         {
             BaseNodeDocumentControl dnd = (BaseNodeDocumentControl)d;
 
-            if (dnd.Document != null)
+            if (e.OldValue != null)
             {
-                // The parameter Document has already changed, so this unsubscribes the new
-                // document rather than the old one. The handler is then added once below, which
-                // keeps a single subscription if the same document is set again.
-                dnd.Document.BaseNodeViewModelHasBeenCreatedEvent -= dnd.Document_BaseNodeViewModelHasBeenCreatedEvent;
+                // The Document property has already changed, so the old document is taken from
+                // the change and unsubscribed; the new one is subscribed once below.
+                ((DocumentViewModel)e.OldValue).BaseNodeViewModelHasBeenCreatedEvent -= dnd.Document_BaseNodeViewModelHasBeenCreatedEvent;
             }
 
             dnd.DataContext = dnd.Document;
