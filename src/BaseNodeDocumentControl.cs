@@ -301,6 +301,13 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 // The Document property has already changed, so the old document is taken from
                 // the change and unsubscribed; the new one is subscribed once below.
                 ((DocumentViewModel)e.OldValue).BaseNodeViewModelHasBeenCreatedEvent -= dnd.Document_BaseNodeViewModelHasBeenCreatedEvent;
+
+                // The old document's Add Reference binding goes with it, so the command reaches
+                // the document shown.
+                foreach (CommandBinding binding in dnd.CommandBindings.Cast<CommandBinding>().Where(b => b.Command == StimulusRoutedCommands.AddReference).ToList())
+                {
+                    dnd.CommandBindings.Remove(binding);
+                }
             }
 
             dnd.DataContext = dnd.Document;
@@ -311,8 +318,8 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 {
                     StimulusDocumentViewModel stimulusDocumentViewModel = dnd.Document as StimulusDocumentViewModel;
                     
-                    // A binding is added every time a stimulus document is assigned, and none is
-                    // removed here.
+                    // A binding is added every time a stimulus document is assigned; the one of
+                    // the document before it was removed above.
                     dnd.CommandBindings.Add
                     (
                         new CommandBinding
