@@ -312,6 +312,16 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             // Make sure to unsubscribe stimulus documents changed event
             Caches.Instance.Stimulus.DocumentsChanged -= Stimulus_DocumentsChanged;
 
+            // Referenced sequences that stay cached drop the signature handlers as well. A
+            // reference can hook its sequence twice (once when it opens it into the cache, once
+            // for its suggestion), so the removal runs twice; removing a missing handler does
+            // nothing.
+            foreach (DocumentViewModel cachedDocument in Caches.Instance.Stimulus.Documents)
+            {
+                Stimulus_DocumentsChanged(this, new CollectionChangeEventArgs(CollectionChangeAction.Remove, cachedDocument), null);
+                Stimulus_DocumentsChanged(this, new CollectionChangeEventArgs(CollectionChangeAction.Remove, cachedDocument), null);
+            }
+
             if (documentAsList != null)
             {
                 documentAsList.Clear();
@@ -617,8 +627,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         /// <summary>
         /// Follows documents being opened or closed in the cache. When such a document is the
         /// target of one of this sequence's references, its parameter collection and each parameter
-        /// are hooked on Add and unhooked on Remove. Signature changes then refresh the matching
-        /// call suggestions. With no references, e.Element is never read.
+        /// are hooked on Add and unhooked on Remove, which also unhooks the return value and the
+        /// sequence. Signature changes then refresh the matching call suggestions. With no
+        /// references, e.Element is never read.
         /// </summary>
         private void Stimulus_DocumentsChanged(object sender, CollectionChangeEventArgs e, ObservableCollection<DocumentViewModel> openDocuments)
         {
@@ -651,6 +662,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                             {
                                 ((parameter as ParameterDeclaration) as BaseNode).PropertyChanged -= SubSequenceSignatureChanged_PropertyChanged;
                             }
+
+                            // The suggestion of a reference also hooked the return value and the
+                            // sequence itself.
+                            (sequence.Variables.ReturnType as BaseNode).PropertyChanged -= SubSequenceSignatureChanged_PropertyChanged;
+                            (sequence as BaseNode).PropertyChanged -= SubSequenceSignatureChanged_PropertyChanged;
                         }
                     }
                     break;
