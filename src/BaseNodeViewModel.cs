@@ -1132,7 +1132,6 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             }
 
             // The handlers removed here mirror those attached in the constructor.
-            // ReturnDeclaration and CaseStatement forwarding handlers are not detached here.
             OwnedNode.PropertyChanged -= ContainedItemChanged;
             ((INotifyCollectionChanged)OwnedNode.Children).CollectionChanged -= ContainedItemChanged;
             if (ChildOwningNode != OwnedNode && ChildOwningNode != null)
@@ -1144,6 +1143,15 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             {
                 var localVarDeclaration = OwnedNode as LocalDeclaration;
                 (((localVarDeclaration).DefaultValue as DataResource) as INotifyPropertyChanged).PropertyChanged -= PropertyChangedForwarding;
+            }
+            else if (OwnedNode is ReturnDeclaration)
+            {
+                (((OwnedNode as AbstractDeclaration).DefaultValue as DataResource) as INotifyPropertyChanged).PropertyChanged -= PropertyChangedForwarding;
+                OwnedNode.PropertyChanged -= PropertyChangedForwarding;
+            }
+            else if (OwnedNode is CaseStatement)
+            {
+                ((OwnedNode as CaseStatement).CaseValue as BaseNode).PropertyChanged -= PropertyChangedForwarding;
             }
 
             if (objectPropertyList != null)
