@@ -684,6 +684,13 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                         // order follows arrival rather than the order in the sequence.
                         foreach (BaseNode node in e.NewItems)
                         {
+                            // A reference to this document's own file gets no suggestion, as at
+                            // load, so it joins neither list and the pairing holds.
+                            if (node is Reference && (node as Reference).Path == DocumentFilePath)
+                            {
+                                continue;
+                            }
+
                             // Hook up to notifications for the node itself
                             node.PropertyChanged += Symbols_PropertyChanged;
                             speSenseNodes.Add(node);
