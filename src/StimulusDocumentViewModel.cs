@@ -716,13 +716,16 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 case NotifyCollectionChangedAction.Reset:
                     {
                         // A reset of any one source collection unhooks and clears the nodes from
-                        // all sources.
+                        // all sources, then adds again the nodes the sources hold now, with the
+                        // return type's own hook.
                         foreach (BaseNode node in speSenseNodes)
                         {
                             node.PropertyChanged -= Symbols_PropertyChanged;
                         }
 
                         speSenseNodes.Clear();
+                        InitialPopulationOfVSenseNodes();
+                        (this.ownedSequence.Variables.ReturnType as BaseNode).PropertyChanged += Symbols_PropertyChanged;
 
                         break;
                     }
@@ -816,6 +819,17 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
                         NotifyPropertyChanged("VSenseSequenceItems");
 
+                        break;
+                    }
+                case NotifyCollectionChangedAction.Reset:
+                    {
+                        // Clearing the nodes drops their items, which follow the built-ins.
+                        while (this.VSenseSequenceItems.Count > builtInExpressionCount)
+                        {
+                            this.VSenseSequenceItems.RemoveAt(builtInExpressionCount);
+                        }
+
+                        NotifyPropertyChanged("VSenseSequenceItems");
                         break;
                     }
             }
