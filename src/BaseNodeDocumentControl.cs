@@ -296,12 +296,18 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         {
             BaseNodeDocumentControl dnd = (BaseNodeDocumentControl)d;
 
-            if (dnd.Document != null)
+            if (e.OldValue != null)
             {
-                // The parameter Document has already changed, so this unsubscribes the new
-                // document rather than the old one. The handler is then added once below, which
-                // keeps a single subscription if the same document is set again.
-                dnd.Document.BaseNodeViewModelHasBeenCreatedEvent -= dnd.Document_BaseNodeViewModelHasBeenCreatedEvent;
+                // The Document property has already changed, so the old document is taken from
+                // the change and unsubscribed; the new one is subscribed once below.
+                ((DocumentViewModel)e.OldValue).BaseNodeViewModelHasBeenCreatedEvent -= dnd.Document_BaseNodeViewModelHasBeenCreatedEvent;
+
+                // The old document's Add Reference binding goes with it, so the command reaches
+                // the document shown.
+                foreach (CommandBinding binding in dnd.CommandBindings.Cast<CommandBinding>().Where(b => b.Command == StimulusRoutedCommands.AddReference).ToList())
+                {
+                    dnd.CommandBindings.Remove(binding);
+                }
             }
 
             dnd.DataContext = dnd.Document;
@@ -312,8 +318,8 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 {
                     StimulusDocumentViewModel stimulusDocumentViewModel = dnd.Document as StimulusDocumentViewModel;
                     
-                    // A binding is added every time a stimulus document is assigned, and none is
-                    // removed here.
+                    // A binding is added every time a stimulus document is assigned; the one of
+                    // the document before it was removed above.
                     dnd.CommandBindings.Add
                     (
                         new CommandBinding
@@ -1128,9 +1134,8 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
         #region getters for all selected nodes
         /// <summary>
-        /// Gathers selected nodes under a node, depth first. A selected child is added twice: once
-        /// by the recursive call, which adds the child itself, and again by the check after it.
-        /// Callers that need distinct nodes must remove duplicates.
+        /// Gathers selected nodes under a node, depth first. A selected child is added once, by the
+        /// recursive call, which adds the child itself.
         /// </summary>
         private List<BaseNodeViewModel> GetSelectedNodesFromNode(BaseNodeViewModel node)
         {
@@ -1142,10 +1147,6 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             foreach (BaseNodeViewModel child in node.Children)
             {
                 selectedNodeList.AddRange(GetSelectedNodesFromNode(child));
-                if (child.IsSelectedCustomBaseNodeViewModel)
-                {
-                    selectedNodeList.Add(child);
-                }
             }
 
             return selectedNodeList;

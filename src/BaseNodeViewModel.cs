@@ -593,14 +593,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
             foreach (BaseNodeViewModel item in this.Children)
             {
-                if (item.IsSelectedCustomBaseNodeViewModel)
-                {
-                    node.Add(item);
-                    // Only selected children are descended into. Selected nodes below an
-                    // unselected child are not returned. A selected child also returns itself from
-                    // its own call, so it appears twice.
-                    node.AddRange(item.GetSelectedBaseNodeViewModelsRecursively());
-                }
+                // Every child is descended into, and a selected child returns itself from its own
+                // call, so each selected node below this one is listed once.
+                node.AddRange(item.GetSelectedBaseNodeViewModelsRecursively());
             }
             return node;
         }
@@ -1137,7 +1132,6 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             }
 
             // The handlers removed here mirror those attached in the constructor.
-            // ReturnDeclaration and CaseStatement forwarding handlers are not detached here.
             OwnedNode.PropertyChanged -= ContainedItemChanged;
             ((INotifyCollectionChanged)OwnedNode.Children).CollectionChanged -= ContainedItemChanged;
             if (ChildOwningNode != OwnedNode && ChildOwningNode != null)
@@ -1149,6 +1143,15 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             {
                 var localVarDeclaration = OwnedNode as LocalDeclaration;
                 (((localVarDeclaration).DefaultValue as DataResource) as INotifyPropertyChanged).PropertyChanged -= PropertyChangedForwarding;
+            }
+            else if (OwnedNode is ReturnDeclaration)
+            {
+                (((OwnedNode as AbstractDeclaration).DefaultValue as DataResource) as INotifyPropertyChanged).PropertyChanged -= PropertyChangedForwarding;
+                OwnedNode.PropertyChanged -= PropertyChangedForwarding;
+            }
+            else if (OwnedNode is CaseStatement)
+            {
+                ((OwnedNode as CaseStatement).CaseValue as BaseNode).PropertyChanged -= PropertyChangedForwarding;
             }
 
             if (objectPropertyList != null)

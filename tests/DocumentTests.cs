@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -203,6 +204,55 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Tests
             cache.ReleaseDocument(doc);
             Assert.True(cache.IsDocumentLoaded(doc));
             Assert.True(cache.IsDocumentLoaded(path));
+        }
+
+        [Fact]
+        public void SelectedNodesAreGatheredOnceFromTheWholeTree()
+        {
+            this.ui.OpenCommandExecuted(this.WriteSequence("in.nivsseq"));
+            var doc = Assert.IsType<StimulusDocumentViewModel>(Assert.Single(this.ui.Documents));
+            doc.DeselectAllNodes();
+            var variables = doc.FindBaseNodeViewModelFromOwnedNodeDeep(((RealTimeSequence)doc.OwnedBaseNode).Variables);
+            var count = Assert.Single(doc.VariablesAsList[2].Children);
+
+            // A selected child of the document, and a selected node below the unselected locals.
+            variables.IsSelectedCustomBaseNodeViewModel = true;
+            count.IsSelectedCustomBaseNodeViewModel = true;
+            Assert.Equal(new[] { variables, count }, doc.GetSelectedBaseNodeViewModelsRecursively());
+        }
+
+        [Fact]
+        public void ReferenceMovedToAOneDimensionalChannelBecomesAWaveform()
+        {
+            this.ui.OpenCommandExecuted(this.WriteSequence("in.nivsseq"));
+            var doc = (StimulusDocumentViewModel)this.ui.Documents[0];
+            var reference = new ChannelReferenceDeclaration("speed", new SystemDefinitionChannelResource("Targets/Controller/Speed"), ChannelSizeType.Scalar);
+            ((RealTimeSequence)doc.OwnedBaseNode).Variables.ChannelReferences.AddChannelReference(reference);
+            Assert.IsType<ChannelReferenceDeclarationViewModel>(Assert.Single(doc.VariablesAsList[3].Children));
+
+            string sdf = SPEOptions.Instance.MostRecentProjectOrSdfFile;
+            SPEOptions.Instance.MostRecentProjectOrSdfFile = Path.Combine(System.AppContext.BaseDirectory, "Examples", "Example.nivssdf");
+            try
+            {
+                // The 1x64 channel, as a reference created from it would be.
+                reference.Channel.Channel = "Targets/Controller/Spectrum";
+                Assert.Equal(ChannelSizeType.Waveform, reference.ChannelType);
+            }
+            finally
+            {
+                SPEOptions.Instance.MostRecentProjectOrSdfFile = sdf;
+            }
+        }
+
+        private class NodelessViewModel : ViewModelBase<INotifyPropertyChanged>
+        {
+            public override string DisplayName => string.Empty;
+        }
+
+        [Fact]
+        public void ViewModelBuiltWithoutANodeDisposes()
+        {
+            new NodelessViewModel().Dispose();
         }
     }
 }
