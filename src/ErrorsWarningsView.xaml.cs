@@ -78,24 +78,24 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         /// </summary>
         private static void CompilationEventsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ErrorsWarningsView mw = d as ErrorsWarningsView;
-            if (mw != null)
+            ErrorsWarningsView view = d as ErrorsWarningsView;
+            if (view != null)
             {
-                mw.sortingGrouping.View = System.Windows.Data.CollectionViewSource.GetDefaultView(e.NewValue);
-                mw.sortingGrouping.CreateGroupDescription("CompilationEvent.SourceFile");
-                if (mw.CompilationEvents != null)
+                view.sortingGrouping.View = System.Windows.Data.CollectionViewSource.GetDefaultView(e.NewValue);
+                view.sortingGrouping.CreateGroupDescription("CompilationEvent.SourceFile");
+                if (view.CompilationEvents != null)
                 {
 
-                    IEnumerator enumerator = mw.CompilationEvents.GetEnumerator();
+                    IEnumerator enumerator = view.CompilationEvents.GetEnumerator();
                     // Checks emptiness by moving to the first item without enumerating the whole
                     // sequence.
                     if (enumerator != null && enumerator.MoveNext())
                     {
-                        mw.UI_WarningsErrorsList.Background = null;
+                        view.UI_WarningsErrorsList.Background = null;
                         return;
                     }
 
-                   mw.UI_WarningsErrorsList.Background = VisualBrushUtilities.NoErrorsOrWarnings;
+                   view.UI_WarningsErrorsList.Background = VisualBrushUtilities.NoErrorsOrWarnings;
                 }
             }
         }
@@ -151,27 +151,27 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             {
                 case CollectionChangeAction.Add:
 
-                    DocumentViewModel selectedNode1 = e.Element as DocumentViewModel;
+                    DocumentViewModel addedDocument = e.Element as DocumentViewModel;
 
-                    if (selectedNode1 != null)
+                    if (addedDocument != null)
                     {
-                        selectedNode1.PropertyChanged += model_PropertyChanged;
+                        addedDocument.PropertyChanged += model_PropertyChanged;
                     }
 
                     break;
 
                 case CollectionChangeAction.Remove:
 
-                    DocumentViewModel selectedNode2 = e.Element as DocumentViewModel;
+                    DocumentViewModel removedDocument = e.Element as DocumentViewModel;
 
                     // Runs before the handler is detached and also receives a null element, which
                     // UpdateErrorWarnings ignores.
-                    UpdateErrorWarnings(selectedNode2, UpdateAction.Remove, openDocuments);
+                    UpdateErrorWarnings(removedDocument, UpdateAction.Remove, openDocuments);
 
-                    if (selectedNode2 != null)
+                    if (removedDocument != null)
                     {
 
-                        selectedNode2.PropertyChanged -= model_PropertyChanged;
+                        removedDocument.PropertyChanged -= model_PropertyChanged;
                     }
 
                     break;
