@@ -216,7 +216,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                                             // Also drops events whose source file matches no open
                                             // document, so closing one document clears stale
                                             // events from others.
-                                            if (!openDocuments.Cast<DocumentViewModel>().Any(viewModel => FindDocumentName(viewModel).Equals(node.CompilationEvent.SourceFile)) || openDocuments.Count == 0)
+                                            if (!openDocuments.Any(viewModel => FindDocumentName(viewModel).Equals(node.CompilationEvent.SourceFile)) || openDocuments.Count == 0)
                                             {
                                                 collection.Add(node);
                                             }
