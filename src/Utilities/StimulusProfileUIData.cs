@@ -376,7 +376,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
             if (documentToRemove != null)
             {
                 // Check for open execution
-                if (documentToRemove is StimulusProfileDocumentViewModel && ((StimulusProfileDocumentViewModel)documentToRemove).RunStatus)
+                if (documentToRemove is StimulusProfileDocumentViewModel && documentToRemove.RunStatus)
                 {
                     MessageDialog stimulusProfileStoppingMessageDialog = new MessageDialog()
                     {
@@ -996,7 +996,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
             // not among them is named by its own file path.
             if (this.GetStringPathFromLoadedSequences(sequence, loadedSequences) == null)
             {
-                sequencePath = ((RTS.RootNode)sequence).FilePath;
+                sequencePath = sequence.FilePath;
             }
             else
             {
@@ -1374,7 +1374,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
         {
             if (this.CurrentDocument is StimulusDocumentViewModel)
             {
-                ReadOnlyObservableCollection<RTS.BaseNode> aliasCollection = (((StimulusDocumentViewModel)this.CurrentDocument).OwnedBaseNode as RTS.RealTimeSequence).References.Children;
+                ReadOnlyObservableCollection<RTS.BaseNode> aliasCollection = (this.CurrentDocument.OwnedBaseNode as RTS.RealTimeSequence).References.Children;
                 string baseAlias = suggestedAlias;
                 int cnt = 0;
                 bool uniqueName = true;
