@@ -414,7 +414,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                             MainText = StimulusProfileUIData.GetString(ResXKeys.ATMLResultViewerExceptionMain),
                             DetailsText = string.Format(CultureInfo.InvariantCulture, StimulusProfileUIData.GetString(ResXKeys.ATMLResultViewerExceptionDetail), e.ResultFile),
                         };
-                        dlg.Show(1);
+                        dlg.Show(MessageDialog.K_Ok);
                     }
                 }
             }

@@ -922,7 +922,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
                         messageDialog.MainText = GetString(Internal.ResXKeys.FileLoadingError);
                     }
 
-                    messageDialog.Show(1);
+                    messageDialog.Show(MessageDialog.K_Ok);
                 }
             }
             finally
