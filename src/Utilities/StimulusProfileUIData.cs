@@ -1217,9 +1217,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
             RTS.RealTimeSequence compositeSequence = node as RTS.RealTimeSequence;
             if (compositeSequence != null)
             {
-                foreach (var seqPas in compositeSequence.FindAllCalledSubsequencePaths())
+                foreach (var subsequencePath in compositeSequence.FindAllCalledSubsequencePaths())
                 {
-                    sequenceFilePaths.Add(seqPas);
+                    sequenceFilePaths.Add(subsequencePath);
                 }
             }
 
