@@ -388,12 +388,12 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 // D gets D\TRML.xsl.
                 string gatewayDataStorageATML = Path.Combine(DirectoryUtilities.CommonApplicationData, "Data Storage\\ATML\\TRML.xsl");
                 string pathDir = Path.GetDirectoryName(e.ResultFile);
-                string temp = Path.Combine(pathDir, Path.GetFileName(gatewayDataStorageATML));
+                string stylesheetCopyPath = Path.Combine(pathDir, Path.GetFileName(gatewayDataStorageATML));
                 // File.Copy without overwrite throws if the target exists. An existing copy is
                 // kept, never replaced.
-                if (!File.Exists(temp))
+                if (!File.Exists(stylesheetCopyPath))
                 {
-                    File.Copy(gatewayDataStorageATML, temp);
+                    File.Copy(gatewayDataStorageATML, stylesheetCopyPath);
                 }
 
                 if (SPEOptions.Instance.ShowAtmlResults)
