@@ -257,11 +257,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         {
             DependentFilePropertyType dependentFileType;
             string filePath, fileName, pharLauncher, launchParams, stdOut;
-            bool flag;
+            bool launch;
 
             // Takes the first node carrying the SDF file type id. Of the outputs, only the path
             // and its path type are used.
-            projectDocumentType.Item.FindNodeMatchGUID(KSdfFileGuid, false)[0].GetDependentFileValue(KSdfFileNamePropertyName, out filePath, out dependentFileType, out fileName, out flag, out pharLauncher, out launchParams, out stdOut);
+            projectDocumentType.Item.FindNodeMatchGUID(KSdfFileGuid, false)[0].GetDependentFileValue(KSdfFileNamePropertyName, out filePath, out dependentFileType, out fileName, out launch, out pharLauncher, out launchParams, out stdOut);
 
             // A stored path may be relative; it is resolved against the project file's folder.
             return SystemStorage.Utilities.PathTypePairToAbsolutePath(filePath, dependentFileType, Path.GetDirectoryName(SPEOptions.Instance.MostRecentProjectOrSdfFile));
