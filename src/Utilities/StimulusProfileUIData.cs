@@ -376,7 +376,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
             if (documentToRemove != null)
             {
                 // Check for open execution
-                if (documentToRemove is StimulusProfileDocumentViewModel && ((StimulusProfileDocumentViewModel)documentToRemove).RunStatus)
+                if (documentToRemove is StimulusProfileDocumentViewModel && documentToRemove.RunStatus)
                 {
                     MessageDialog stimulusProfileStoppingMessageDialog = new MessageDialog()
                     {
@@ -922,7 +922,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
                         messageDialog.MainText = GetString(Internal.ResXKeys.FileLoadingError);
                     }
 
-                    messageDialog.Show(1);
+                    messageDialog.Show(MessageDialog.K_Ok);
                 }
             }
             finally
@@ -996,7 +996,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
             // not among them is named by its own file path.
             if (this.GetStringPathFromLoadedSequences(sequence, loadedSequences) == null)
             {
-                sequencePath = ((RTS.RootNode)sequence).FilePath;
+                sequencePath = sequence.FilePath;
             }
             else
             {
@@ -1217,9 +1217,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
             RTS.RealTimeSequence compositeSequence = node as RTS.RealTimeSequence;
             if (compositeSequence != null)
             {
-                foreach (var seqPas in compositeSequence.FindAllCalledSubsequencePaths())
+                foreach (var subsequencePath in compositeSequence.FindAllCalledSubsequencePaths())
                 {
-                    sequenceFilePaths.Add(seqPas);
+                    sequenceFilePaths.Add(subsequencePath);
                 }
             }
 
@@ -1374,7 +1374,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor.Utilities
         {
             if (this.CurrentDocument is StimulusDocumentViewModel)
             {
-                ReadOnlyObservableCollection<RTS.BaseNode> aliasCollection = (((StimulusDocumentViewModel)this.CurrentDocument).OwnedBaseNode as RTS.RealTimeSequence).References.Children;
+                ReadOnlyObservableCollection<RTS.BaseNode> aliasCollection = (this.CurrentDocument.OwnedBaseNode as RTS.RealTimeSequence).References.Children;
                 string baseAlias = suggestedAlias;
                 int cnt = 0;
                 bool uniqueName = true;
