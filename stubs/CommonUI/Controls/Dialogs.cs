@@ -36,11 +36,11 @@ namespace NationalInstruments.VeriStand.CommonUI
         private static readonly Dictionary<int, string[]> Presets = new Dictionary<int, string[]>
         {
             { K_Ok, new[] { "OK" } },
-            { 2, new[] { "Yes", "No", "Cancel" } },
-            { 3, new[] { "Abort", "Cancel" } },
-            { 4, new[] { "Save", "Don't Save", "Cancel" } },
-            { 5, new[] { "Save", "Cancel" } },
-            { 6, new[] { "Save All", "Don't Save", "Cancel" } }
+            { UIUtilities.K_YesNoCancel, new[] { "Yes", "No", "Cancel" } },
+            { UIUtilities.K_AbortCancel, new[] { "Abort", "Cancel" } },
+            { UIUtilities.K_SaveDoNotSaveCancel, new[] { "Save", "Don't Save", "Cancel" } },
+            { UIUtilities.K_SaveCancel, new[] { "Save", "Cancel" } },
+            { UIUtilities.K_SaveAllDoNotSaveCancel, new[] { "Save All", "Don't Save", "Cancel" } }
         };
 
         public string WindowTitle { get; set; }
