@@ -121,7 +121,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 if (sequence.Variables.ReturnType != null && sequence.Variables.ReturnType.DataType != Data.DataType.Void)
                 {
                     result += ResolveResXKey(@"Static_StimulusUI\" + ResXKeys.ReturnDeclaration_Pretty) + ":\n";
-                    result += FormatAbstractDeclarationContextHelp(sequence.Variables.ReturnType as AbstractDeclaration);
+                    result += FormatAbstractDeclarationContextHelp(sequence.Variables.ReturnType);
                 }
 
                 return result;

@@ -462,7 +462,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
             SplashScreen.Singleton.UpdateStatus(ResXKeys.InitializeVSense);
             VSenseStaticExpressions.Load();
-            UIUtilities.RestoreWindowSizeAndPosition(SPEOptions.Instance.WindowBoundariesRect, (Window)this);
+            UIUtilities.RestoreWindowSizeAndPosition(SPEOptions.Instance.WindowBoundariesRect, this);
 
             SplashScreen.Singleton.LoadComplete();
             SplashScreen.Singleton.Dispose();
