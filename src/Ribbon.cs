@@ -175,10 +175,10 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 		{
 			// Each layout item has this handler attached; Header holds the workspace name set when
 			// the menu is filled.
-			RibbonMenuItem recentFile = e.OriginalSource as RibbonMenuItem;
-			if (recentFile != null)
+			RibbonMenuItem layoutItem = e.OriginalSource as RibbonMenuItem;
+			if (layoutItem != null)
 			{
-				ActiveLayoutUpdate((string)recentFile.Header);
+				ActiveLayoutUpdate((string)layoutItem.Header);
 			}
 		}
 		/// <summary>
@@ -186,9 +186,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 		/// </summary>
 		private void OnRibbonUpdateAction(object sender, GlobalEventArgs e)
 		{
-			Target ribbonTarget = e.Receiver;
-
-			switch (ribbonTarget)
+			switch (e.Receiver)
 			{
 				case Target.Ribbon:
 					if (e.NewValue is RibbonDataPalette)
