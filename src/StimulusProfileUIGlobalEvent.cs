@@ -18,8 +18,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             // An empty guid is passed on as null, so handlers test for null only.
             if(guid==string.Empty)
                 guid = null;
-            GlobalEventArgs data = new GlobalEventArgs(sender, receiver, guid, newValue);
-            OnGlobalEvent(data);
+            OnGlobalEvent(new GlobalEventArgs(sender, receiver, guid, newValue));
         }
 
     }
