@@ -10,7 +10,6 @@ using System.Xml.Serialization;
 using System.Xml;
 using System.IO;
 using NationalInstruments.VeriStand.CommonUI;
-using Commoncui = NationalInstruments.VeriStand.CommonUI;
 using StimulusEditor = NationalInstruments.VeriStand.StimulusEditor;
 using NationalInstruments.VeriStand.Internal;
 
@@ -198,7 +197,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     }
                     break;
                 case "NationalInstruments.VeriStand.CommonUI.GenericRoutedCommands":
-                    prop = typeof(Commoncui.GenericRoutedCommands).GetProperty(command);
+                    prop = typeof(GenericRoutedCommands).GetProperty(command);
                     if (prop != null)
                     {
                         retCommand = (RoutedUICommand)prop.GetValue(null, null);
