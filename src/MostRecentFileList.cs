@@ -109,11 +109,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         /// </summary>
         private static void MostRecentFilesChanged(System.Windows.DependencyObject d, System.Windows.DependencyPropertyChangedEventArgs e)
         {
-            MostRecentFileList obj = d as MostRecentFileList;
-            if (obj != null)
+            MostRecentFileList control = d as MostRecentFileList;
+            if (control != null)
             {
                 // Every change rebuilds the whole list from the new comma-separated string.
-                MostRecentFileList.UpdateMostRecentFileList(obj, (string)e.NewValue);
+                MostRecentFileList.UpdateMostRecentFileList(control, (string)e.NewValue);
             }
         }
 
@@ -151,9 +151,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         /// <summary>
         /// Updates the most recent file List.
         /// </summary>
-        /// <param name="obj">The obj.</param>
+        /// <param name="control">The control.</param>
         /// <param name="mostRecentFiles">The most recent files.</param>
-        private static void UpdateMostRecentFileList(MostRecentFileList obj, string mostRecentFiles)
+        private static void UpdateMostRecentFileList(MostRecentFileList control, string mostRecentFiles)
         {
             // A path containing a comma gets split into two entries. Empty entries are dropped,
             // so an empty string lists no files.
@@ -161,12 +161,12 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             string category = null;
             // Clearing before adding keeps the list from piling up entries across property
             // changes.
-            obj.fileList.Clear();
+            control.fileList.Clear();
             foreach (string filePath in mostRecentFilesArray)
             {
                 // The getter builds the manager on demand, so this check only fails when creating
                 // it returns null.
-                if (obj.ResXResourceManager != null)
+                if (control.ResXResourceManager != null)
                 {
                     // The extension match ignores case, so ".NIVSSEQ" and ".nivsseq" land in the
                     // same group. Unknown extensions fall into an empty-named group.
@@ -174,11 +174,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     {
                         // Real-Time Sequences
                         case ".nivsseq":
-                            category = obj.ResXResourceManager[Internal.ResXKeys.RealTimeSequences];
+                            category = control.ResXResourceManager[Internal.ResXKeys.RealTimeSequences];
                             break;
                         // Stimulus Profiles
                         case ".nivsstimprof":
-                            category = obj.ResXResourceManager[Internal.ResXKeys.StimulusProfiles];
+                            category = control.ResXResourceManager[Internal.ResXKeys.StimulusProfiles];
                             break;
                         default:
                             category = string.Empty;
@@ -189,7 +189,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 {
                     category = string.Empty;
                 }
-                obj.fileList.Add(new MostRecentFile(filePath, category));
+                control.fileList.Add(new MostRecentFile(filePath, category));
             }
         }
 
@@ -269,7 +269,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         /// This handler reads whatever is already selected, so a press that does not change the
         /// selection reopens the current item.
         /// </summary>
-        private void UI_FileList_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void UI_FileList_PreviewMouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             MostRecentFile file = UI_FileList.SelectedItem as MostRecentFile;
             if (file != null)
