@@ -38,7 +38,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 		/// <summary>
 		/// Double-click closes only when an item is selected; the OK button closes in any case.
 		/// </summary>
-		private void TextBlock_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+		private void UI_Listbox_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
 			XAMLData xaml = UI_Listbox.SelectedItem as XAMLData;
 			if (xaml == null)
@@ -49,7 +49,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 			Close();
 		}
 
-		private void button1_Click(object sender, RoutedEventArgs e)
+		private void UI_OkButton_Click(object sender, RoutedEventArgs e)
 		{
 			XAMLData xaml = UI_Listbox.SelectedItem as XAMLData;
 			if (xaml != null)
