@@ -142,7 +142,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
         private static string FormatAbstractDeclarationContextHelp(AbstractDeclaration node)
         {
-            string commonString = null;
+            string identifier = null;
             string resultString = null;
             try
             {
@@ -165,17 +165,17 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             valueTypeStr = valueTypeStr.Substring(valueTypeStr.LastIndexOf(".") + 1);
             valueTypeStr = valueTypeStr.Substring(0, valueTypeStr.IndexOf("Value"));
 
-            commonString = node.Identifier;
+            identifier = node.Identifier;
 
             // Example output: "Double <b>Gain:</b> text\n". With units it is "Double <b>Gain</b>
             // <i>[V]</i><b>:</b> text\n".
             if (string.IsNullOrEmpty(node.Units))
             {
-                return string.Format(CultureInfo.InvariantCulture, "{2} <b>{0}:</b> {1}\n", commonString, resultString, valueTypeStr);
+                return string.Format(CultureInfo.InvariantCulture, "{2} <b>{0}:</b> {1}\n", identifier, resultString, valueTypeStr);
             }
             else
             {
-                return string.Format(CultureInfo.InvariantCulture, "{2} <b>{0}</b> <i>[{3}]</i><b>:</b> {1}\n", commonString, resultString, valueTypeStr, node.Units);
+                return string.Format(CultureInfo.InvariantCulture, "{2} <b>{0}</b> <i>[{3}]</i><b>:</b> {1}\n", identifier, resultString, valueTypeStr, node.Units);
             }
         }
 
