@@ -961,7 +961,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 // without a separator, so it must end with one.
                 if (File.Exists(UIUtilities.StimulusProfileEditorUI_LayoutsDirectory + textInput.Text + ".nivsws")) // If there exists a layout with the chosen name
                 {
-                    MsgDialogResults result1 = new MessageDialog()
+                    MsgDialogResults overwriteChoice = new MessageDialog()
                     {
                         WindowTitle = resXResource[ResXKeys.SaveLayoutWindowTitleOverride],
                         IconType = IconTypeEnum.Exclamation,
@@ -970,12 +970,12 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
                     // Yes overwrites the file. No reopens this dialog, prefilled with the rejected
                     // name, and this call saves nothing. Cancel abandons the save.
-                    if (result1 == MsgDialogResults.Button1) // 'Yes'
+                    if (overwriteChoice == MsgDialogResults.Button1) // 'Yes'
                     {
                         savenow = true;
                         currentWorkspace = textInput.Text;
                     }
-                    else if (result1 == MsgDialogResults.Button2) // 'No'
+                    else if (overwriteChoice == MsgDialogResults.Button2) // 'No'
                     {   // Change layout name to something else
                         savenow = false;
                         LaunchWorkspaceSaveDialog(resXResource[ResXKeys.SaveLayoutLabel], textInput.Text);
@@ -1038,15 +1038,15 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             // last received.
             if (this.workspaces.Count > 0)
             {
-                string[] na = new string[this.workspaces.Keys.Count];
+                string[] workspaceNames = new string[this.workspaces.Keys.Count];
                 int i = 0;
                 foreach (string key in this.workspaces.Keys)
                 {
-                    na[i] = key;
+                    workspaceNames[i] = key;
                     i++;
                 }
-                RibbonDataWorkspace pal = new RibbonDataWorkspace(GlobalCommands.PopulateWorkspaces, na);
-                stimulusProfileUIGlobalEvent.FireGlobalEvent(Target.StimulusProfileEditorUI, Target.Ribbon, string.Empty, pal);
+                RibbonDataWorkspace workspaceData = new RibbonDataWorkspace(GlobalCommands.PopulateWorkspaces, workspaceNames);
+                stimulusProfileUIGlobalEvent.FireGlobalEvent(Target.StimulusProfileEditorUI, Target.Ribbon, string.Empty, workspaceData);
             }
         }
 
@@ -1069,8 +1069,8 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 // The same RibbonDataWorkspace instance is sent twice. It goes first as
                 // PopulateWorkspaces to refresh the list, then again, with workspace and command
                 // set, as SetActiveWorkspace.
-                RibbonDataWorkspace pal = new RibbonDataWorkspace(GlobalCommands.PopulateWorkspaces, workspacesList);
-                stimulusProfileUIGlobalEvent.FireGlobalEvent(Target.StimulusProfileEditorUI, Target.Ribbon, string.Empty, pal);
+                RibbonDataWorkspace workspaceData = new RibbonDataWorkspace(GlobalCommands.PopulateWorkspaces, workspacesList);
+                stimulusProfileUIGlobalEvent.FireGlobalEvent(Target.StimulusProfileEditorUI, Target.Ribbon, string.Empty, workspaceData);
 
                 // Order of choice: a non-empty activeWorkspace is loaded when either it or
                 // currentWorkspace is listed. Otherwise currentWorkspace is reloaded when its
@@ -1080,26 +1080,26 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 {
                     if (!String.IsNullOrEmpty(activeWorkspace))
                     {
-                        pal.workspace = new string[1];
-                        pal.workspace[0] = activeWorkspace;
+                        workspaceData.workspace = new string[1];
+                        workspaceData.workspace[0] = activeWorkspace;
                         LoadAndApplyWorkspaceLayout(workspaces[activeWorkspace]);
                     }
                     else if (Array.IndexOf<string>(workspacesList, currentWorkspace) > 0)
                     {
-                        pal.workspace = new string[1];
-                        pal.workspace[0] = currentWorkspace;
+                        workspaceData.workspace = new string[1];
+                        workspaceData.workspace[0] = currentWorkspace;
                         LoadAndApplyWorkspaceLayout(workspaces[currentWorkspace]);
                     }
                 }
                 else
                 {
-                    pal.workspace = new string[1];
-                    pal.workspace[0] = workspacesList[0];
+                    workspaceData.workspace = new string[1];
+                    workspaceData.workspace[0] = workspacesList[0];
                     LoadAndApplyWorkspaceLayout(workspaces[workspacesList[0]]);
                 }
 
-                pal.command = GlobalCommands.SetActiveWorkspace;
-                stimulusProfileUIGlobalEvent.FireGlobalEvent(Target.StimulusProfileEditorUI, Target.Ribbon, string.Empty, pal);
+                workspaceData.command = GlobalCommands.SetActiveWorkspace;
+                stimulusProfileUIGlobalEvent.FireGlobalEvent(Target.StimulusProfileEditorUI, Target.Ribbon, string.Empty, workspaceData);
                 return true;
             }
             return false;
