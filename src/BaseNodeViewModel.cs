@@ -94,17 +94,17 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             OwnedNode.PropertyChanged += new PropertyChangedEventHandler(ContainedItemChanged);
             ((INotifyCollectionChanged)OwnedNode.Children).CollectionChanged += new NotifyCollectionChangedEventHandler(ContainedItemChanged);
 
-            // CaseStatement and Task are tested before CodeSection and cast through it, so their
+            // CaseStatement and Task are tested before CodeSection, so their
             // children come from Body. Declarations have no child list. Every other node lists its
             // own children.
             if (OwnedNode is CaseStatement)
             {
-                ChildOwningNode = ((OwnedNode as CaseStatement) as CodeSection).Body;
-                ((OwnedNode as CaseStatement).CaseValue as BaseNode).PropertyChanged += new PropertyChangedEventHandler(PropertyChangedForwarding);
+                ChildOwningNode = (OwnedNode as CaseStatement).Body;
+                (OwnedNode as CaseStatement).CaseValue.PropertyChanged += new PropertyChangedEventHandler(PropertyChangedForwarding);
             }
             else if (OwnedNode is Task)
             {
-                ChildOwningNode = ((OwnedNode as Task) as CodeSection).Body;
+                ChildOwningNode = (OwnedNode as Task).Body;
             }
             else if (OwnedNode is CodeSection)
             {
@@ -113,14 +113,14 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             else if (OwnedNode is LocalDeclaration)
             {
                 ChildOwningNode = null;
-                (((OwnedNode as LocalDeclaration).DefaultValue as DataResource) as INotifyPropertyChanged).PropertyChanged += new PropertyChangedEventHandler(PropertyChangedForwarding);
+                (OwnedNode as LocalDeclaration).DefaultValue.PropertyChanged += new PropertyChangedEventHandler(PropertyChangedForwarding);
             }
             else if (OwnedNode is ReturnDeclaration)
             {
                 ChildOwningNode = null;
                 ReturnDeclaration returnDeclaration = OwnedNode as ReturnDeclaration;
-                (((returnDeclaration as AbstractDeclaration).DefaultValue as DataResource) as INotifyPropertyChanged).PropertyChanged += new PropertyChangedEventHandler(PropertyChangedForwarding);
-                (returnDeclaration as BaseNode).PropertyChanged += new PropertyChangedEventHandler(PropertyChangedForwarding);
+                returnDeclaration.DefaultValue.PropertyChanged += new PropertyChangedEventHandler(PropertyChangedForwarding);
+                returnDeclaration.PropertyChanged += new PropertyChangedEventHandler(PropertyChangedForwarding);
             }
             else
             {
@@ -567,12 +567,12 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             else if (node is NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi.ParameterDeclaration || node is LocalDeclaration)
             {
                 // Must be checked before parent node class
-                returnNode = AbstractDeclarationViewModel.CreateViewModel(owningDocument, ((AbstractDeclaration)(node as BaseNode)));
+                returnNode = AbstractDeclarationViewModel.CreateViewModel(owningDocument, (AbstractDeclaration)node);
             }
             else if (node is ChannelReferenceDeclaration)
             {
                 // Must be checked before parent node class
-                returnNode = ChannelReferenceDeclarationViewModel.CreateViewModel(owningDocument, ((ChannelReferenceDeclaration)(node as BaseNode)));
+                returnNode = ChannelReferenceDeclarationViewModel.CreateViewModel(owningDocument, (ChannelReferenceDeclaration)node);
             }
             else
             {
@@ -872,7 +872,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                                 // below, because ParameterDeclaration is not a Local or Channel
                                 // declaration. Its preferred effect is overridden right after:
                                 // Move within the same document and Copy across documents.
-                                validEffects = DetermineValidDropEffects((new ParameterDeclaration() as BaseNode), out preferredDragEffect);
+                                validEffects = DetermineValidDropEffects(new ParameterDeclaration(), out preferredDragEffect);
                                 if (possibleTarget.Root == dropNode.Root)
                                 {
                                     preferredDragEffect = DragDropEffects.Move;
@@ -890,7 +890,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                         if (typeof(ParameterDeclaration).IsAssignableFrom(dropType)
                             || typeof(ChannelReferenceDeclaration).IsAssignableFrom(dropType))
                         {
-                            validEffects = DetermineValidDropEffects((new LocalDeclaration() as BaseNode), out preferredDragEffect);
+                            validEffects = DetermineValidDropEffects(new LocalDeclaration(), out preferredDragEffect);
                             if (possibleTarget.Root == dropNode.Root)
                             {
                                 preferredDragEffect = DragDropEffects.Move;
@@ -916,7 +916,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                             }
                             else
                             {
-                                validEffects = DetermineValidDropEffects((new ChannelReferenceDeclaration() as BaseNode), out preferredDragEffect);
+                                validEffects = DetermineValidDropEffects(new ChannelReferenceDeclaration(), out preferredDragEffect);
                                 if (possibleTarget.Root == dropNode.Root)
                                 {
                                     preferredDragEffect = DragDropEffects.Move;
@@ -954,7 +954,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                         // Allow variables to be dropped only if their datatype is not empty. (variant is allowed)
                         if (declaration != null && declaration.DataType != NationalInstruments.VeriStand.Data.DataType.Empty)
                         {
-                            validEffects = DetermineValidDropEffects((new Expression() as BaseNode), out preferredDragEffect);
+                            validEffects = DetermineValidDropEffects(new Expression(), out preferredDragEffect);
                             preferredDragEffect = DragDropEffects.Copy;
                         }
                     }
@@ -968,12 +968,12 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     if (possibleTarget is NationalInstruments.VeriStand.StimulusProfileDefinitionApi.RealTimeSequenceGroupStep || possibleTarget is ActionStep)
                     {
                         // Convert it ActionStep to RealTimeSequenceCallStep
-                        validEffects = DetermineValidDropEffects((new RealTimeSequenceCallStep() as BaseNode), out preferredDragEffect);
+                        validEffects = DetermineValidDropEffects(new RealTimeSequenceCallStep(), out preferredDragEffect);
                         preferredDragEffect = DragDropEffects.Copy;
                     }
                     else if (!(possibleTarget is References || possibleTarget is Reference))
                     {
-                        validEffects = DetermineValidDropEffects((new Expression() as BaseNode), out preferredDragEffect);
+                        validEffects = DetermineValidDropEffects(new Expression(), out preferredDragEffect);
                         preferredDragEffect = DragDropEffects.Copy;
                     }
                 }
@@ -1142,16 +1142,16 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             if (OwnedNode is LocalDeclaration)
             {
                 var localVarDeclaration = OwnedNode as LocalDeclaration;
-                (((localVarDeclaration).DefaultValue as DataResource) as INotifyPropertyChanged).PropertyChanged -= PropertyChangedForwarding;
+                localVarDeclaration.DefaultValue.PropertyChanged -= PropertyChangedForwarding;
             }
             else if (OwnedNode is ReturnDeclaration)
             {
-                (((OwnedNode as AbstractDeclaration).DefaultValue as DataResource) as INotifyPropertyChanged).PropertyChanged -= PropertyChangedForwarding;
+                (OwnedNode as AbstractDeclaration).DefaultValue.PropertyChanged -= PropertyChangedForwarding;
                 OwnedNode.PropertyChanged -= PropertyChangedForwarding;
             }
             else if (OwnedNode is CaseStatement)
             {
-                ((OwnedNode as CaseStatement).CaseValue as BaseNode).PropertyChanged -= PropertyChangedForwarding;
+                (OwnedNode as CaseStatement).CaseValue.PropertyChanged -= PropertyChangedForwarding;
             }
 
             if (objectPropertyList != null)
@@ -1439,7 +1439,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
             // The foreach cast assumes every entry is an AbstractPaletteBaseMenuItem. A Separator
             // here would throw.
-            foreach (AbstractPaletteBaseMenuItem menuItem in item.Items as IEnumerable)
+            foreach (AbstractPaletteBaseMenuItem menuItem in item.Items)
             {
                 if (menuItem.PaletteItem is PaletteItem)
                 {
@@ -1678,7 +1678,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 {
                     bool result = false;
 
-                    foreach (AbstractPaletteBaseMenuItem menuItem in parentItem.Items as IEnumerable)
+                    foreach (AbstractPaletteBaseMenuItem menuItem in parentItem.Items)
                     {
                         if (menuItem != null)
                         {
@@ -1716,7 +1716,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             MenuItem menuItem = new MenuItem(); ;
             menuItem.Header = defaultItemPaletteMenuParentHeader;
 
-            AddBaseNodeSubItemMenusToPalette(menuItem, (builtInPalette.SequenceRootFolder as PaletteFolder).Children, command, commandBinding);
+            AddBaseNodeSubItemMenusToPalette(menuItem, builtInPalette.SequenceRootFolder.Children, command, commandBinding);
             ApplyVisualFilterRecursivelyToBaseNodePaletteItems(menuItem);
 
             // Returning null tells AddBaseNodePaletteContextMenu to add no insert menu at all.
@@ -1738,7 +1738,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             MenuItem menuItem = new MenuItem(); ;
             menuItem.Header = header;
 
-            AddBaseNodeSubItemMenusToPalette(menuItem, (builtInPalette.StimulusProfileRootFolder as PaletteFolder).Children, command, commandBinding);
+            AddBaseNodeSubItemMenusToPalette(menuItem, builtInPalette.StimulusProfileRootFolder.Children, command, commandBinding);
             ApplyVisualFilterRecursivelyToBaseNodePaletteItems(menuItem);
 
             return menuItem;
@@ -1945,7 +1945,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                             }
                             else
                             {
-                                step.AddReplaceParameterAssignment(new RealTimeSequenceCallParameterAssignment(reqParam.Identifier, (DataResource)reqParam.DefaultValue));
+                                step.AddReplaceParameterAssignment(new RealTimeSequenceCallParameterAssignment(reqParam.Identifier, reqParam.DefaultValue));
                             }
                         }
                     }
