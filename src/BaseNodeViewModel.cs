@@ -1748,20 +1748,17 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         {
             if (OwnedNode is LocalDeclaration)
             {
-                LocalDeclaration lcDeclaration = (LocalDeclaration)this.OwnedNode;
                 RaiseDerivedPropertyChanges("OwnedNode");
                 RaiseDerivedPropertyChanges("OwnedNode.DefaultValue");
             }
             else if (OwnedNode is ReturnDeclaration)
             {
-                ReturnDeclaration rtrDeclaration = (ReturnDeclaration)this.OwnedNode;
                 RaiseDerivedPropertyChanges("OwnedNode");
                 RaiseDerivedPropertyChanges("OwnedNode.DefaultValue");
                 RaiseDerivedPropertyChanges("OwnedNode.Value");
             }
             else if (OwnedNode is CaseStatement)
             {
-                CaseStatement caseStatement = (CaseStatement)this.OwnedNode;
                 RaiseDerivedPropertyChanges("OwnedNode");
                 RaiseDerivedPropertyChanges("OwnedNode.Parent.CaseValue");
             }
