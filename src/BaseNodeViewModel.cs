@@ -1120,9 +1120,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         {
             if (RightClickContextMenu != null)
             {
-                foreach (object obj in RightClickContextMenu.Items)
+                foreach (object entry in RightClickContextMenu.Items)
                 {
-                    MenuItem item = obj as MenuItem;
+                    MenuItem item = entry as MenuItem;
                     if (item != null)
                     {
                         item.CommandBindings.Clear();
@@ -1243,28 +1243,28 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 // but not part of the logical tree."
                 while (customMenu.HasItems)
                 {
-                    object temp = customMenu.Items[0];
+                    object movedItem = customMenu.Items[0];
                     customMenu.Items.RemoveAt(0);
 
-                    if (temp is Separator)
+                    if (movedItem is Separator)
                     {
-                        Separator sep = temp as Separator;
+                        Separator sep = movedItem as Separator;
                         if (sep.Parent is MenuItem)
                         {
-                            (sep.Parent as MenuItem).Items.Remove(temp);
+                            (sep.Parent as MenuItem).Items.Remove(movedItem);
                         }
                         else if (sep.Parent is ContextMenu)
                         {
-                            (sep.Parent as ContextMenu).Items.Remove(temp);
+                            (sep.Parent as ContextMenu).Items.Remove(movedItem);
                         }
                         // skip the null check, don't want a separator inserted by default to be hidden
                     }
-                    else if (temp is MenuItem)
+                    else if (movedItem is MenuItem)
                     {
-                        MenuItem item = temp as MenuItem;
+                        MenuItem item = movedItem as MenuItem;
                         if (item.Parent is MenuItem)
                         {
-                            (item.Parent as MenuItem).Items.Remove(temp);
+                            (item.Parent as MenuItem).Items.Remove(movedItem);
                         }
                         else if (item.Parent is ContextMenu)
                         {
@@ -1272,10 +1272,10 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                         }
                     }
 
-                    RightClickContextMenu.Items.Add(temp);
+                    RightClickContextMenu.Items.Add(movedItem);
                     // Only the last moved item counts. A custom menu ending in a separator
                     // suppresses the separator before the clipboard commands.
-                    hasCreatedSomethingOtherThanASeparatorOrNull = !(temp is Separator);
+                    hasCreatedSomethingOtherThanASeparatorOrNull = !(movedItem is Separator);
                 }
             }
 
