@@ -430,7 +430,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             this.referencesAsList.Add(FindChildBaseNodeViewModelFromOwnedChild((OwnedBaseNode as RealTimeSequence).References));
 
             // Put statements in statements list
-            foreach (BaseNode statement in ((OwnedBaseNode as RealTimeSequence).Code as BaseNode).Children)
+            foreach (BaseNode statement in (OwnedBaseNode as RealTimeSequence).Code.Children)
             {
                 // Statements without a view model are left out, so codeAsList can be shorter than
                 // the Code children.
@@ -452,7 +452,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         private string FindUnusedSequenceAlias(string suggestedAlias)
         {
             // get collection of References
-            ReadOnlyObservableCollection<BaseNode> collection = ((OwnedBaseNode as RealTimeSequence).References as BaseNode).Children;
+            ReadOnlyObservableCollection<BaseNode> collection = (OwnedBaseNode as RealTimeSequence).References.Children;
 
             // count is both the retry counter and the suffix, and suffixes accumulate. If "Seq" is
             // taken, the next try is "Seq_1"; if that is also taken, the next is "Seq_1_2", not
@@ -499,11 +499,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         /// </summary>
         private void RegisterVSenseSourceItemsChangedEvents()
         {
-            ((this.ownedSequence.Variables.LocalVariables as BaseNode).Children as INotifyCollectionChanged).CollectionChanged += StimulusDocumentViewModel_VariablesReferenceChanged;
-            ((this.ownedSequence.Variables.Parameters as BaseNode).Children as INotifyCollectionChanged).CollectionChanged += StimulusDocumentViewModel_VariablesReferenceChanged;
-            ((this.ownedSequence.Variables.ChannelReferences as BaseNode).Children as INotifyCollectionChanged).CollectionChanged += StimulusDocumentViewModel_VariablesReferenceChanged;
-            (this.ownedSequence.Variables.ReturnType as BaseNode).PropertyChanged += Symbols_PropertyChanged;
-            ((this.ownedSequence.References as BaseNode).Children as INotifyCollectionChanged).CollectionChanged += StimulusDocumentViewModel_VariablesReferenceChanged;
+            (this.ownedSequence.Variables.LocalVariables.Children as INotifyCollectionChanged).CollectionChanged += StimulusDocumentViewModel_VariablesReferenceChanged;
+            (this.ownedSequence.Variables.Parameters.Children as INotifyCollectionChanged).CollectionChanged += StimulusDocumentViewModel_VariablesReferenceChanged;
+            (this.ownedSequence.Variables.ChannelReferences.Children as INotifyCollectionChanged).CollectionChanged += StimulusDocumentViewModel_VariablesReferenceChanged;
+            this.ownedSequence.Variables.ReturnType.PropertyChanged += Symbols_PropertyChanged;
+            (this.ownedSequence.References.Children as INotifyCollectionChanged).CollectionChanged += StimulusDocumentViewModel_VariablesReferenceChanged;
             // Removed again in Dispose.
             Caches.Instance.Stimulus.DocumentsChanged += Stimulus_DocumentsChanged;
         }
@@ -513,28 +513,28 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             // Each child gets its PropertyChanged hook here. The return type, added last, gets
             // none here because RegisterVSenseSourceItemsChangedEvents already hooked it. At
             // construction its suggestion is therefore the final item.
-            foreach (BaseNode node in (this.ownedSequence.Variables.LocalVariables as BaseNode).Children)
+            foreach (BaseNode node in this.ownedSequence.Variables.LocalVariables.Children)
             {
                 this.speSenseNodes.Add(node);
                 node.PropertyChanged += Symbols_PropertyChanged;
             }
 
-            foreach (BaseNode node in (this.ownedSequence.Variables.Parameters as BaseNode).Children)
+            foreach (BaseNode node in this.ownedSequence.Variables.Parameters.Children)
             {
                 this.speSenseNodes.Add(node);
                 node.PropertyChanged += Symbols_PropertyChanged;
             }
 
-            foreach (BaseNode node in (this.ownedSequence.Variables.ChannelReferences as BaseNode).Children)
+            foreach (BaseNode node in this.ownedSequence.Variables.ChannelReferences.Children)
             {
                 this.speSenseNodes.Add(node);
                 node.PropertyChanged += Symbols_PropertyChanged;
             }
 
-            foreach (BaseNode node in (this.ownedSequence.References as BaseNode).Children)
+            foreach (BaseNode node in this.ownedSequence.References.Children)
             {
                 // check for self reference
-                if (!speSenseNodes.Contains(node) && !node.Root.Equals((this.ownedSequence as BaseNode).Root))
+                if (!speSenseNodes.Contains(node) && !node.Root.Equals(this.ownedSequence.Root))
                 {
                     this.speSenseNodes.Add(node);
                     node.PropertyChanged += Symbols_PropertyChanged;
@@ -550,7 +550,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             List<ParameterData> parameterDatas = new List<ParameterData>();
             // The cast in the foreach throws InvalidCastException if a child is not a
             // ParameterDeclaration. Each default value is wrapped in a one-element array.
-            foreach (ParameterDeclaration parameterDeclaration in (sequence.Variables.Parameters as BaseNode).Children)
+            foreach (ParameterDeclaration parameterDeclaration in sequence.Variables.Parameters.Children)
             {
                 DataValue[] defaultValues = new DataValue[] { parameterDeclaration.DefaultValue };
                 parameterDatas.Add(new ParameterData(
@@ -638,35 +638,35 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             switch (e.Action)
             {
                 case CollectionChangeAction.Add:
-                    foreach (Reference reference in (ownedSequence.References as BaseNode).Children)
+                    foreach (Reference reference in ownedSequence.References.Children)
                     {
                         sequence = (e.Element as StimulusDocumentViewModel).ownedSequence;
                         if (sequence.FilePath == reference.Path)
                         {
-                            ((sequence.Variables.Parameters as BaseNode).Children as INotifyCollectionChanged).CollectionChanged += ParameterVariables_CollectionChanged;
-                            foreach (BaseNode parameter in (sequence.Variables.Parameters as BaseNode).Children)
+                            (sequence.Variables.Parameters.Children as INotifyCollectionChanged).CollectionChanged += ParameterVariables_CollectionChanged;
+                            foreach (BaseNode parameter in sequence.Variables.Parameters.Children)
                             {
-                                ((parameter as ParameterDeclaration) as BaseNode).PropertyChanged += SubSequenceSignatureChanged_PropertyChanged;
+                                (parameter as ParameterDeclaration).PropertyChanged += SubSequenceSignatureChanged_PropertyChanged;
                             }
                         }
                     }
                     break;
                 case CollectionChangeAction.Remove:
-                    foreach (Reference reference in (ownedSequence.References as BaseNode).Children)
+                    foreach (Reference reference in ownedSequence.References.Children)
                     {
                         sequence = (e.Element as StimulusDocumentViewModel).ownedSequence;
                         if (sequence.FilePath == reference.Path)
                         {
-                            ((sequence.Variables.Parameters as BaseNode).Children as INotifyCollectionChanged).CollectionChanged -= ParameterVariables_CollectionChanged;
-                            foreach (BaseNode parameter in (sequence.Variables.Parameters as BaseNode).Children)
+                            (sequence.Variables.Parameters.Children as INotifyCollectionChanged).CollectionChanged -= ParameterVariables_CollectionChanged;
+                            foreach (BaseNode parameter in sequence.Variables.Parameters.Children)
                             {
-                                ((parameter as ParameterDeclaration) as BaseNode).PropertyChanged -= SubSequenceSignatureChanged_PropertyChanged;
+                                (parameter as ParameterDeclaration).PropertyChanged -= SubSequenceSignatureChanged_PropertyChanged;
                             }
 
                             // The suggestion of a reference also hooked the return value and the
                             // sequence itself.
-                            (sequence.Variables.ReturnType as BaseNode).PropertyChanged -= SubSequenceSignatureChanged_PropertyChanged;
-                            (sequence as BaseNode).PropertyChanged -= SubSequenceSignatureChanged_PropertyChanged;
+                            sequence.Variables.ReturnType.PropertyChanged -= SubSequenceSignatureChanged_PropertyChanged;
+                            sequence.PropertyChanged -= SubSequenceSignatureChanged_PropertyChanged;
                         }
                     }
                     break;
@@ -725,7 +725,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
                         speSenseNodes.Clear();
                         InitialPopulationOfVSenseNodes();
-                        (this.ownedSequence.Variables.ReturnType as BaseNode).PropertyChanged += Symbols_PropertyChanged;
+                        this.ownedSequence.Variables.ReturnType.PropertyChanged += Symbols_PropertyChanged;
 
                         break;
                     }
@@ -773,14 +773,14 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                                         RealTimeSequence sequenceToModify = (RealTimeSequence)Caches.Instance.Stimulus.GetDocument(reference.Path).OwnedBaseNode;
                                         if (sequenceToModify != null)
                                         {
-                                            ((sequenceToModify.Variables.Parameters as BaseNode).Children as INotifyCollectionChanged).CollectionChanged += ParameterVariables_CollectionChanged;
-                                            foreach (BaseNode parameter in (sequenceToModify.Variables.Parameters as BaseNode).Children)
+                                            (sequenceToModify.Variables.Parameters.Children as INotifyCollectionChanged).CollectionChanged += ParameterVariables_CollectionChanged;
+                                            foreach (BaseNode parameter in sequenceToModify.Variables.Parameters.Children)
                                             {
-                                                ((parameter as ParameterDeclaration) as BaseNode).PropertyChanged += SubSequenceSignatureChanged_PropertyChanged;
+                                                (parameter as ParameterDeclaration).PropertyChanged += SubSequenceSignatureChanged_PropertyChanged;
                                             }
 
-                                            (sequenceToModify.Variables.ReturnType as BaseNode).PropertyChanged += SubSequenceSignatureChanged_PropertyChanged;
-                                            (sequenceToModify as BaseNode).PropertyChanged += SubSequenceSignatureChanged_PropertyChanged;
+                                            sequenceToModify.Variables.ReturnType.PropertyChanged += SubSequenceSignatureChanged_PropertyChanged;
+                                            sequenceToModify.PropertyChanged += SubSequenceSignatureChanged_PropertyChanged;
 
                                             this.VSenseSequenceItems.Add(new VSenseData(
                                                 Op.CallReferencedSequence,
@@ -849,7 +849,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     {
                         foreach (var item in e.NewItems)
                         {
-                            (item as ParameterDeclaration as BaseNode).PropertyChanged += SubSequenceSignatureChanged_PropertyChanged;
+                            (item as ParameterDeclaration).PropertyChanged += SubSequenceSignatureChanged_PropertyChanged;
                         }
 
                         declaration = e.NewItems[0] as ParameterDeclaration;
@@ -865,7 +865,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                         {
                             foreach (var item in e.OldItems)
                             {
-                                (item as ParameterDeclaration as BaseNode).PropertyChanged -= SubSequenceSignatureChanged_PropertyChanged;
+                                (item as ParameterDeclaration).PropertyChanged -= SubSequenceSignatureChanged_PropertyChanged;
                             }
 
                             declaration = e.OldItems[0] as ParameterDeclaration;
