@@ -459,11 +459,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             // "Seq_2". Each try is longer than every earlier one, so the loop ends once no
             // existing alias matches. With no references, the suggestion comes back unchanged.
             int count = 0;
-            bool match = true;
+            bool isUnused = true;
             do
             {
                 // Start checking for next suggested name
-                match = true;
+                isUnused = true;
 
                 // if on second time throughput of loop
                 if (count > 0)
@@ -474,19 +474,19 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 }
 
                 // loop through list of references
-                foreach (BaseNode references in collection)
+                foreach (BaseNode reference in collection)
                 {
                     // if match found, exit loop quicker, and increment count
                     // we do not guarantee to find a unique nickname after the FIRST concatenated number, but
                     // we will now use minmal number of steps determine a unused nickname (instead of 0 then 1 then 2 then 3 steps).
-                    if ((references as Reference).Alias == suggestedAlias)
+                    if ((reference as Reference).Alias == suggestedAlias)
                     {
                         count++;
-                        match = false;
+                        isUnused = false;
                         break;
                     }
                 }
-            } while(!match);
+            } while(!isUnused);
 
             // return collision free name
             return suggestedAlias;
