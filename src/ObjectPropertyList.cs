@@ -105,22 +105,22 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     if ((PropertyListFilterOptionsHelper.HasFlags(filter, PropertyListFilterOptions.ReadOnly) && !prop.CanWrite) || (PropertyListFilterOptionsHelper.HasFlags(filter, PropertyListFilterOptions.Writable) && prop.CanWrite))
                     {
                         PropertyUIDisplayAttribute[] customAttributes = (PropertyUIDisplayAttribute[])prop.GetCustomAttributes(typeof(PropertyUIDisplayAttribute), true);
-                        IsInternal[] customAttributes2 = (IsInternal[])prop.GetCustomAttributes(typeof(IsInternal), true);
+                        IsInternal[] internalAttributes = (IsInternal[])prop.GetCustomAttributes(typeof(IsInternal), true);
 
                         bool addProperty = true;
                         if (PropertyListFilterOptionsHelper.HasFlags(filter, PropertyListFilterOptions.Internal))
                         {
                             // When Internal is requested, internal-marked properties are kept. In
                             // every case, unmarked properties are kept.
-                            if (customAttributes2 != null && customAttributes2.Length > 0)
+                            if (internalAttributes != null && internalAttributes.Length > 0)
                             {
                                 addProperty = true;
                             }
                         }
-                        else if (customAttributes2 != null && customAttributes2.Length > 0)
+                        else if (internalAttributes != null && internalAttributes.Length > 0)
                         {
                             // there may be more than one custom attribute but just check the 1st one.
-                            addProperty = !customAttributes2[0].Value;
+                            addProperty = !internalAttributes[0].Value;
                         }
 
                         if (addProperty)
