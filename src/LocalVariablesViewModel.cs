@@ -58,12 +58,12 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             if (this != null)
             {
                 // Add Import from USI File
-                MenuItem menuItemArtAsFile = new MenuItem();
-                menuItemArtAsFile.Header = BaseNodeViewModel.GetString(ResXKeys.ContextMenu_ImportFromFile);
-                menuItemArtAsFile.Command = StimulusRoutedCommands.ImportLocalVariableDataFromFile;
-                menuItemArtAsFile.CommandBindings.Add(new System.Windows.Input.CommandBinding(StimulusRoutedCommands.ImportLocalVariableDataFromFile, ImportFromFileExecuted));
-                menuItemArtAsFile.Icon = UIUtilities.GetImageFromUri(UIUtilities.Uri_ContextMenu_ImportFromFile);
-                RightClickContextMenu.Items.Add(menuItemArtAsFile);
+                MenuItem importFromFileItem = new MenuItem();
+                importFromFileItem.Header = BaseNodeViewModel.GetString(ResXKeys.ContextMenu_ImportFromFile);
+                importFromFileItem.Command = StimulusRoutedCommands.ImportLocalVariableDataFromFile;
+                importFromFileItem.CommandBindings.Add(new System.Windows.Input.CommandBinding(StimulusRoutedCommands.ImportLocalVariableDataFromFile, ImportFromFileExecuted));
+                importFromFileItem.Icon = UIUtilities.GetImageFromUri(UIUtilities.Uri_ContextMenu_ImportFromFile);
+                RightClickContextMenu.Items.Add(importFromFileItem);
             }
             AddBottomPartDefaultContextMenu(RightClickContextMenu, true);
             return RightClickContextMenu;
@@ -110,21 +110,21 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
             // Checks the name as given first; the number is only appended after a clash. For
             // example, "Temp12" becomes "Temp13", then "Temp14", and so on.
-            AbstractDeclaration hasTrampled;
+            AbstractDeclaration clashingDeclaration;
             // Assumes the root of the owned node is a RealTimeSequence; the cast throws otherwise.
             RealTimeSequence realTimeSequence = (RealTimeSequence)this.OwnedBaseNode.Root;
             do
             {
-                // This will set hasTrampled to null if the name is available
-                realTimeSequence.Variables.FindVariable(name, out hasTrampled);
-                if(hasTrampled != null)
+                // This will set clashingDeclaration to null if the name is available
+                realTimeSequence.Variables.FindVariable(name, out clashingDeclaration);
+                if(clashingDeclaration != null)
                 {
                     candidateNumber = candidateNumber + 1;  // Increment before adding the number
 
                     // Append the next potential unused value
                     name = preFix + candidateNumber.ToString();
                 }                
-            } while (hasTrampled != null);
+            } while (clashingDeclaration != null);
             return name;
         }
 
@@ -140,12 +140,12 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             string File_FilterEnds = string.Empty;
             // For USI files, get the supported file extensions via the data plugins, and form a filter string for the file
             UsiDataPlugin[] dataPlugins = UsiFile.GetDataPlugins();
-            List<string> allPlugins = new List<string>();
+            List<string> allExtensions = new List<string>();
             foreach (UsiDataPlugin plugin in dataPlugins)
             {
                 foreach (string extension in plugin.Extensions)
                 {
-                    allPlugins.Add(extension);
+                    allExtensions.Add(extension);
                     // Builds a pattern such as "*.tdms;*.csv;" with a trailing semicolon. With no
                     // plugins the pattern is empty.
                     File_FilterEnds = File_FilterEnds + "*." + extension + ";";
