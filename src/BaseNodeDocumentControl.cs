@@ -279,7 +279,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
         private static void OnDocumentClosedPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            BaseNodeDocumentControl doc = (BaseNodeDocumentControl)d;
+            BaseNodeDocumentControl control = (BaseNodeDocumentControl)d;
 
             if (e.Property.Name.Equals("DocumentClosed"))
             {
@@ -287,40 +287,40 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 // events.
                 if (e.NewValue.Equals(true))
                 {
-                    doc.Dispose();
+                    control.Dispose();
                 }
             }
         }
 
         private static void OnDocumentPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            BaseNodeDocumentControl dnd = (BaseNodeDocumentControl)d;
+            BaseNodeDocumentControl control = (BaseNodeDocumentControl)d;
 
             if (e.OldValue != null)
             {
                 // The Document property has already changed, so the old document is taken from
                 // the change and unsubscribed; the new one is subscribed once below.
-                ((DocumentViewModel)e.OldValue).BaseNodeViewModelHasBeenCreatedEvent -= dnd.Document_BaseNodeViewModelHasBeenCreatedEvent;
+                ((DocumentViewModel)e.OldValue).BaseNodeViewModelHasBeenCreatedEvent -= control.Document_BaseNodeViewModelHasBeenCreatedEvent;
 
                 // The old document's Add Reference binding goes with it, so the command reaches
                 // the document shown.
-                foreach (CommandBinding binding in dnd.CommandBindings.Cast<CommandBinding>().Where(b => b.Command == StimulusRoutedCommands.AddReference).ToList())
+                foreach (CommandBinding binding in control.CommandBindings.Cast<CommandBinding>().Where(b => b.Command == StimulusRoutedCommands.AddReference).ToList())
                 {
-                    dnd.CommandBindings.Remove(binding);
+                    control.CommandBindings.Remove(binding);
                 }
             }
 
-            dnd.DataContext = dnd.Document;
+            control.DataContext = control.Document;
 
-            if (dnd.Document != null)
+            if (control.Document != null)
             {
-                if (dnd.Document is StimulusDocumentViewModel)
+                if (control.Document is StimulusDocumentViewModel)
                 {
-                    StimulusDocumentViewModel stimulusDocumentViewModel = dnd.Document as StimulusDocumentViewModel;
+                    StimulusDocumentViewModel stimulusDocumentViewModel = control.Document as StimulusDocumentViewModel;
                     
                     // A binding is added every time a stimulus document is assigned; the one of
                     // the document before it was removed above.
-                    dnd.CommandBindings.Add
+                    control.CommandBindings.Add
                     (
                         new CommandBinding
                         (
@@ -331,14 +331,14 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     );
                 }
 
-                dnd.Document.BaseNodeViewModelHasBeenCreatedEvent += dnd.Document_BaseNodeViewModelHasBeenCreatedEvent;
+                control.Document.BaseNodeViewModelHasBeenCreatedEvent += control.Document_BaseNodeViewModelHasBeenCreatedEvent;
 
                 // Restores the visual selection and the shift anchor when a document with one
                 // selected node is shown.
-                if (dnd.Document.SelectedNodes.Count == 1)
+                if (control.Document.SelectedNodes.Count == 1)
                 {
-                    dnd.Document.SelectedNodes[0].IsSelectedCustomBaseNodeViewModel = true;
-                    dnd.Document.MostRecentSelectedNode = dnd.Document.SelectedNodes[0];
+                    control.Document.SelectedNodes[0].IsSelectedCustomBaseNodeViewModel = true;
+                    control.Document.MostRecentSelectedNode = control.Document.SelectedNodes[0];
                 }
             }
         }
@@ -598,16 +598,16 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             BaseNodeDocumentControl baseNodeDocumentControl = sender as BaseNodeDocumentControl;
             if (baseNodeDocumentControl != null && baseNodeDocumentControl.CurrentTree != null && baseNodeDocumentControl.Document != null)
             {
-                TreeViewItemEnhanced tvie = VisualTreeHelperUtil.FindVisualParent<TreeViewItemEnhanced>(e.OriginalSource as DependencyObject);
-                if (tvie != null)
+                TreeViewItemEnhanced clickedItem = VisualTreeHelperUtil.FindVisualParent<TreeViewItemEnhanced>(e.OriginalSource as DependencyObject);
+                if (clickedItem != null)
                 {
-                    BaseNodeViewModel bnvm = tvie.DataContext as BaseNodeViewModel;
-                    if (bnvm != null)
+                    BaseNodeViewModel clickedNode = clickedItem.DataContext as BaseNodeViewModel;
+                    if (clickedNode != null)
                     {
                         // The menu is built for each click from the clicked node, so command
                         // bindings have to be added to each new menu. Without them, menu commands
                         // would not route to this control's handlers.
-                        this.ContextMenu = bnvm.ContextMenu(MultipleItemsSelected);
+                        this.ContextMenu = clickedNode.ContextMenu(MultipleItemsSelected);
                         if (this.ContextMenu != null)
                         {
                             //Commandbindings must be added to the context menu as well as to the tree views otherwise they will not flow into the control
