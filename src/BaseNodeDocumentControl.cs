@@ -439,27 +439,27 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                                 switch (CurrentTree.Name)
                                 {
                                     case "UI_CodeTree":
-                                        foreach (BaseNodeViewModel lineRange in docStimulus.CodeAsList)
+                                        foreach (BaseNodeViewModel topLevelNode in docStimulus.CodeAsList)
                                         {
-                                            foreach (BaseNodeViewModel node in lineRange.SearchChildrenRecursivelyIfTheyAreWithinInstructionLineNumberRange(rangeMin, rangeMax))
+                                            foreach (BaseNodeViewModel node in topLevelNode.SearchChildrenRecursivelyIfTheyAreWithinInstructionLineNumberRange(rangeMin, rangeMax))
                                             {
                                                 node.IsSelectedCustomBaseNodeViewModel = true;
                                             }
                                         }
                                         break;
                                     case "UI_VariablesTree":
-                                        foreach (BaseNodeViewModel lineRange in docStimulus.VariablesAsList)
+                                        foreach (BaseNodeViewModel topLevelNode in docStimulus.VariablesAsList)
                                         {
-                                            foreach (BaseNodeViewModel node in lineRange.SearchChildrenRecursivelyIfTheyAreWithinInstructionLineNumberRange(rangeMin, rangeMax))
+                                            foreach (BaseNodeViewModel node in topLevelNode.SearchChildrenRecursivelyIfTheyAreWithinInstructionLineNumberRange(rangeMin, rangeMax))
                                             {
                                                 node.IsSelectedCustomBaseNodeViewModel = true;
                                             }
                                         }
                                         break;
                                     case "UI_ReferencesTree":
-                                        foreach (BaseNodeViewModel lineRange in docStimulus.ReferencesAsList)
+                                        foreach (BaseNodeViewModel topLevelNode in docStimulus.ReferencesAsList)
                                         {
-                                            foreach (BaseNodeViewModel node in lineRange.SearchChildrenRecursivelyIfTheyAreWithinInstructionLineNumberRange(rangeMin, rangeMax))
+                                            foreach (BaseNodeViewModel node in topLevelNode.SearchChildrenRecursivelyIfTheyAreWithinInstructionLineNumberRange(rangeMin, rangeMax))
                                             {
                                                 node.IsSelectedCustomBaseNodeViewModel = true;
                                             }
@@ -472,9 +472,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                                 // For profile documents, the list comes from the tree's
                                 // DataContext rather than from Document. The cast throws if that
                                 // DataContext is not a StimulusProfileDocumentViewModel.
-                                foreach (BaseNodeViewModel lineRange in ((StimulusProfileDocumentViewModel)CurrentTree.DataContext).DocumentAsList)
+                                foreach (BaseNodeViewModel topLevelNode in ((StimulusProfileDocumentViewModel)CurrentTree.DataContext).DocumentAsList)
                                 {
-                                    foreach (BaseNodeViewModel node in lineRange.SearchChildrenRecursivelyIfTheyAreWithinInstructionLineNumberRange(rangeMin, rangeMax))
+                                    foreach (BaseNodeViewModel node in topLevelNode.SearchChildrenRecursivelyIfTheyAreWithinInstructionLineNumberRange(rangeMin, rangeMax))
                                     {
                                         node.IsSelectedCustomBaseNodeViewModel = true;
                                     }
@@ -702,9 +702,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 // nothing. A null document disables it.
                 if (Document != null)
                 {
-                    foreach (BaseNodeViewModel nodes in Document.SelectedNodes)
+                    foreach (BaseNodeViewModel node in Document.SelectedNodes)
                     {
-                        if (!nodes.IsRemovable())
+                        if (!node.IsRemovable())
                         {
                             canExecute = false;
                             break;
@@ -752,11 +752,11 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 {
                     e.CanExecute = true;
                     
-                    foreach (BaseNodeViewModel nodes in Document.SelectedNodes)
+                    foreach (BaseNodeViewModel node in Document.SelectedNodes)
                     {
                         // Cut needs every selected node to be both copyable and removable. Copy
                         // needs only the first of these.
-                        if (!nodes.CanItemBeCopied() || !nodes.IsRemovable())
+                        if (!node.CanItemBeCopied() || !node.IsRemovable())
                         {
                             e.CanExecute = false;
                             break;
@@ -800,9 +800,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 {
                     e.CanExecute = true;
                    
-                    foreach (BaseNodeViewModel nodes in Document.SelectedNodes)
+                    foreach (BaseNodeViewModel node in Document.SelectedNodes)
                     {
-                        if (!nodes.CanItemBeCopied() )
+                        if (!node.CanItemBeCopied() )
                         {
                             e.CanExecute = false;
                             break;
