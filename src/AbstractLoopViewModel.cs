@@ -289,33 +289,33 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             // stay null when no context menu was ever requested.
             if (this.forMenuItems != null)
             {
-                foreach (MenuItem contextMenu in this.forMenuItems)
+                foreach (MenuItem menuItem in this.forMenuItems)
                 {
-                    contextMenu.CommandBindings.Clear();
+                    menuItem.CommandBindings.Clear();
                 }
             }
 
             if (this.forEachMenuItems != null)
             {
-                foreach (MenuItem contextMenu in this.forEachMenuItems)
+                foreach (MenuItem menuItem in this.forEachMenuItems)
                 {
-                    contextMenu.CommandBindings.Clear();
+                    menuItem.CommandBindings.Clear();
                 }
             }
 
             if (this.whileMenuItems != null)
             {
-                foreach (MenuItem contextMenu in this.whileMenuItems)
+                foreach (MenuItem menuItem in this.whileMenuItems)
                 {
-                    contextMenu.CommandBindings.Clear();
+                    menuItem.CommandBindings.Clear();
                 }
             }
 
             if (this.doWhileMenuItems != null)
             {
-                foreach (MenuItem contextMenu in this.doWhileMenuItems)
+                foreach (MenuItem menuItem in this.doWhileMenuItems)
                 {
-                    contextMenu.CommandBindings.Clear();
+                    menuItem.CommandBindings.Clear();
                 }
             }
 
