@@ -32,8 +32,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             get 
             { 
                 // Prefixes a localized label to the base name.
-                string formattedString = String.Format(CultureInfo.InvariantCulture, @"{0} {1}", BaseNodeViewModel.GetString(ResXKeys.ReturnVariable), base.DisplayName);
-                return formattedString;
+                return String.Format(CultureInfo.InvariantCulture, @"{0} {1}", BaseNodeViewModel.GetString(ResXKeys.ReturnVariable), base.DisplayName);
             }
         }
 
