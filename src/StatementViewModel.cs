@@ -102,7 +102,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 {
                     // A Block directly under an IfElse is named by its role: the IfTrue branch
                     // reads "Then" and every other block under that IfElse reads "Else".
-                    IfElse parentIfElse = (this.OwnedNode as Block).Parent as IfElse;
+                    IfElse parentIfElse = this.OwnedNode.Parent as IfElse;
                     if (parentIfElse != null)
                     {
                         if (parentIfElse.IfTrue == this.OwnedNode)
