@@ -134,9 +134,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor {
                 List<BaseNodeType> checkedNodes = new List<BaseNodeType>();
                 foreach (SystemDefinitionChannelResource channel in this.Value ?? new SystemDefinitionChannelResource[0])
                 {
-                    BaseNode tempNode; 
-                    if(!String.IsNullOrEmpty(channel.Channel) && Caches.Instance.SDF.Root.FindNodeByPath(channel.Channel, out tempNode))
-                        checkedNodes.Add(tempNode.BaseNodeType);
+                    BaseNode foundNode; 
+                    if(!String.IsNullOrEmpty(channel.Channel) && Caches.Instance.SDF.Root.FindNodeByPath(channel.Channel, out foundNode))
+                        checkedNodes.Add(foundNode.BaseNodeType);
                 }
                 // Check boxes are reset from Value every time the popup opens, so they always
                 // reflect the bound list.
