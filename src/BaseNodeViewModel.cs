@@ -94,17 +94,17 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             OwnedNode.PropertyChanged += new PropertyChangedEventHandler(ContainedItemChanged);
             ((INotifyCollectionChanged)OwnedNode.Children).CollectionChanged += new NotifyCollectionChangedEventHandler(ContainedItemChanged);
 
-            // CaseStatement and Task are tested before CodeSection and cast through it, so their
+            // CaseStatement and Task are tested before CodeSection, so their
             // children come from Body. Declarations have no child list. Every other node lists its
             // own children.
             if (OwnedNode is CaseStatement)
             {
-                ChildOwningNode = ((OwnedNode as CaseStatement) as CodeSection).Body;
-                ((OwnedNode as CaseStatement).CaseValue as BaseNode).PropertyChanged += new PropertyChangedEventHandler(PropertyChangedForwarding);
+                ChildOwningNode = (OwnedNode as CaseStatement).Body;
+                (OwnedNode as CaseStatement).CaseValue.PropertyChanged += new PropertyChangedEventHandler(PropertyChangedForwarding);
             }
             else if (OwnedNode is Task)
             {
-                ChildOwningNode = ((OwnedNode as Task) as CodeSection).Body;
+                ChildOwningNode = (OwnedNode as Task).Body;
             }
             else if (OwnedNode is CodeSection)
             {
@@ -113,14 +113,14 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             else if (OwnedNode is LocalDeclaration)
             {
                 ChildOwningNode = null;
-                (((OwnedNode as LocalDeclaration).DefaultValue as DataResource) as INotifyPropertyChanged).PropertyChanged += new PropertyChangedEventHandler(PropertyChangedForwarding);
+                (OwnedNode as LocalDeclaration).DefaultValue.PropertyChanged += new PropertyChangedEventHandler(PropertyChangedForwarding);
             }
             else if (OwnedNode is ReturnDeclaration)
             {
                 ChildOwningNode = null;
                 ReturnDeclaration returnDeclaration = OwnedNode as ReturnDeclaration;
-                (((returnDeclaration as AbstractDeclaration).DefaultValue as DataResource) as INotifyPropertyChanged).PropertyChanged += new PropertyChangedEventHandler(PropertyChangedForwarding);
-                (returnDeclaration as BaseNode).PropertyChanged += new PropertyChangedEventHandler(PropertyChangedForwarding);
+                returnDeclaration.DefaultValue.PropertyChanged += new PropertyChangedEventHandler(PropertyChangedForwarding);
+                returnDeclaration.PropertyChanged += new PropertyChangedEventHandler(PropertyChangedForwarding);
             }
             else
             {
@@ -567,12 +567,12 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             else if (node is NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi.ParameterDeclaration || node is LocalDeclaration)
             {
                 // Must be checked before parent node class
-                returnNode = AbstractDeclarationViewModel.CreateViewModel(owningDocument, ((AbstractDeclaration)(node as BaseNode)));
+                returnNode = AbstractDeclarationViewModel.CreateViewModel(owningDocument, (AbstractDeclaration)node);
             }
             else if (node is ChannelReferenceDeclaration)
             {
                 // Must be checked before parent node class
-                returnNode = ChannelReferenceDeclarationViewModel.CreateViewModel(owningDocument, ((ChannelReferenceDeclaration)(node as BaseNode)));
+                returnNode = ChannelReferenceDeclarationViewModel.CreateViewModel(owningDocument, (ChannelReferenceDeclaration)node);
             }
             else
             {
@@ -872,7 +872,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                                 // below, because ParameterDeclaration is not a Local or Channel
                                 // declaration. Its preferred effect is overridden right after:
                                 // Move within the same document and Copy across documents.
-                                validEffects = DetermineValidDropEffects((new ParameterDeclaration() as BaseNode), out preferredDragEffect);
+                                validEffects = DetermineValidDropEffects(new ParameterDeclaration(), out preferredDragEffect);
                                 if (possibleTarget.Root == dropNode.Root)
                                 {
                                     preferredDragEffect = DragDropEffects.Move;
@@ -890,7 +890,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                         if (typeof(ParameterDeclaration).IsAssignableFrom(dropType)
                             || typeof(ChannelReferenceDeclaration).IsAssignableFrom(dropType))
                         {
-                            validEffects = DetermineValidDropEffects((new LocalDeclaration() as BaseNode), out preferredDragEffect);
+                            validEffects = DetermineValidDropEffects(new LocalDeclaration(), out preferredDragEffect);
                             if (possibleTarget.Root == dropNode.Root)
                             {
                                 preferredDragEffect = DragDropEffects.Move;
@@ -916,7 +916,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                             }
                             else
                             {
-                                validEffects = DetermineValidDropEffects((new ChannelReferenceDeclaration() as BaseNode), out preferredDragEffect);
+                                validEffects = DetermineValidDropEffects(new ChannelReferenceDeclaration(), out preferredDragEffect);
                                 if (possibleTarget.Root == dropNode.Root)
                                 {
                                     preferredDragEffect = DragDropEffects.Move;
@@ -954,7 +954,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                         // Allow variables to be dropped only if their datatype is not empty. (variant is allowed)
                         if (declaration != null && declaration.DataType != NationalInstruments.VeriStand.Data.DataType.Empty)
                         {
-                            validEffects = DetermineValidDropEffects((new Expression() as BaseNode), out preferredDragEffect);
+                            validEffects = DetermineValidDropEffects(new Expression(), out preferredDragEffect);
                             preferredDragEffect = DragDropEffects.Copy;
                         }
                     }
@@ -968,12 +968,12 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                     if (possibleTarget is NationalInstruments.VeriStand.StimulusProfileDefinitionApi.RealTimeSequenceGroupStep || possibleTarget is ActionStep)
                     {
                         // Convert it ActionStep to RealTimeSequenceCallStep
-                        validEffects = DetermineValidDropEffects((new RealTimeSequenceCallStep() as BaseNode), out preferredDragEffect);
+                        validEffects = DetermineValidDropEffects(new RealTimeSequenceCallStep(), out preferredDragEffect);
                         preferredDragEffect = DragDropEffects.Copy;
                     }
                     else if (!(possibleTarget is References || possibleTarget is Reference))
                     {
-                        validEffects = DetermineValidDropEffects((new Expression() as BaseNode), out preferredDragEffect);
+                        validEffects = DetermineValidDropEffects(new Expression(), out preferredDragEffect);
                         preferredDragEffect = DragDropEffects.Copy;
                     }
                 }
@@ -1120,9 +1120,9 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         {
             if (RightClickContextMenu != null)
             {
-                foreach (object obj in RightClickContextMenu.Items)
+                foreach (object entry in RightClickContextMenu.Items)
                 {
-                    MenuItem item = obj as MenuItem;
+                    MenuItem item = entry as MenuItem;
                     if (item != null)
                     {
                         item.CommandBindings.Clear();
@@ -1142,16 +1142,16 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             if (OwnedNode is LocalDeclaration)
             {
                 var localVarDeclaration = OwnedNode as LocalDeclaration;
-                (((localVarDeclaration).DefaultValue as DataResource) as INotifyPropertyChanged).PropertyChanged -= PropertyChangedForwarding;
+                localVarDeclaration.DefaultValue.PropertyChanged -= PropertyChangedForwarding;
             }
             else if (OwnedNode is ReturnDeclaration)
             {
-                (((OwnedNode as AbstractDeclaration).DefaultValue as DataResource) as INotifyPropertyChanged).PropertyChanged -= PropertyChangedForwarding;
+                (OwnedNode as AbstractDeclaration).DefaultValue.PropertyChanged -= PropertyChangedForwarding;
                 OwnedNode.PropertyChanged -= PropertyChangedForwarding;
             }
             else if (OwnedNode is CaseStatement)
             {
-                ((OwnedNode as CaseStatement).CaseValue as BaseNode).PropertyChanged -= PropertyChangedForwarding;
+                (OwnedNode as CaseStatement).CaseValue.PropertyChanged -= PropertyChangedForwarding;
             }
 
             if (objectPropertyList != null)
@@ -1243,28 +1243,28 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 // but not part of the logical tree."
                 while (customMenu.HasItems)
                 {
-                    object temp = customMenu.Items[0];
+                    object movedItem = customMenu.Items[0];
                     customMenu.Items.RemoveAt(0);
 
-                    if (temp is Separator)
+                    if (movedItem is Separator)
                     {
-                        Separator sep = temp as Separator;
+                        Separator sep = movedItem as Separator;
                         if (sep.Parent is MenuItem)
                         {
-                            (sep.Parent as MenuItem).Items.Remove(temp);
+                            (sep.Parent as MenuItem).Items.Remove(movedItem);
                         }
                         else if (sep.Parent is ContextMenu)
                         {
-                            (sep.Parent as ContextMenu).Items.Remove(temp);
+                            (sep.Parent as ContextMenu).Items.Remove(movedItem);
                         }
                         // skip the null check, don't want a separator inserted by default to be hidden
                     }
-                    else if (temp is MenuItem)
+                    else if (movedItem is MenuItem)
                     {
-                        MenuItem item = temp as MenuItem;
+                        MenuItem item = movedItem as MenuItem;
                         if (item.Parent is MenuItem)
                         {
-                            (item.Parent as MenuItem).Items.Remove(temp);
+                            (item.Parent as MenuItem).Items.Remove(movedItem);
                         }
                         else if (item.Parent is ContextMenu)
                         {
@@ -1272,10 +1272,10 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                         }
                     }
 
-                    RightClickContextMenu.Items.Add(temp);
+                    RightClickContextMenu.Items.Add(movedItem);
                     // Only the last moved item counts. A custom menu ending in a separator
                     // suppresses the separator before the clipboard commands.
-                    hasCreatedSomethingOtherThanASeparatorOrNull = !(temp is Separator);
+                    hasCreatedSomethingOtherThanASeparatorOrNull = !(movedItem is Separator);
                 }
             }
 
@@ -1439,7 +1439,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
             // The foreach cast assumes every entry is an AbstractPaletteBaseMenuItem. A Separator
             // here would throw.
-            foreach (AbstractPaletteBaseMenuItem menuItem in item.Items as IEnumerable)
+            foreach (AbstractPaletteBaseMenuItem menuItem in item.Items)
             {
                 if (menuItem.PaletteItem is PaletteItem)
                 {
@@ -1678,7 +1678,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                 {
                     bool result = false;
 
-                    foreach (AbstractPaletteBaseMenuItem menuItem in parentItem.Items as IEnumerable)
+                    foreach (AbstractPaletteBaseMenuItem menuItem in parentItem.Items)
                     {
                         if (menuItem != null)
                         {
@@ -1716,7 +1716,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             MenuItem menuItem = new MenuItem(); ;
             menuItem.Header = defaultItemPaletteMenuParentHeader;
 
-            AddBaseNodeSubItemMenusToPalette(menuItem, (builtInPalette.SequenceRootFolder as PaletteFolder).Children, command, commandBinding);
+            AddBaseNodeSubItemMenusToPalette(menuItem, builtInPalette.SequenceRootFolder.Children, command, commandBinding);
             ApplyVisualFilterRecursivelyToBaseNodePaletteItems(menuItem);
 
             // Returning null tells AddBaseNodePaletteContextMenu to add no insert menu at all.
@@ -1738,7 +1738,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             MenuItem menuItem = new MenuItem(); ;
             menuItem.Header = header;
 
-            AddBaseNodeSubItemMenusToPalette(menuItem, (builtInPalette.StimulusProfileRootFolder as PaletteFolder).Children, command, commandBinding);
+            AddBaseNodeSubItemMenusToPalette(menuItem, builtInPalette.StimulusProfileRootFolder.Children, command, commandBinding);
             ApplyVisualFilterRecursivelyToBaseNodePaletteItems(menuItem);
 
             return menuItem;
@@ -1748,20 +1748,17 @@ namespace NationalInstruments.VeriStand.StimulusEditor
         {
             if (OwnedNode is LocalDeclaration)
             {
-                LocalDeclaration lcDeclaration = (LocalDeclaration)this.OwnedNode;
                 RaiseDerivedPropertyChanges("OwnedNode");
                 RaiseDerivedPropertyChanges("OwnedNode.DefaultValue");
             }
             else if (OwnedNode is ReturnDeclaration)
             {
-                ReturnDeclaration rtrDeclaration = (ReturnDeclaration)this.OwnedNode;
                 RaiseDerivedPropertyChanges("OwnedNode");
                 RaiseDerivedPropertyChanges("OwnedNode.DefaultValue");
                 RaiseDerivedPropertyChanges("OwnedNode.Value");
             }
             else if (OwnedNode is CaseStatement)
             {
-                CaseStatement caseStatement = (CaseStatement)this.OwnedNode;
                 RaiseDerivedPropertyChanges("OwnedNode");
                 RaiseDerivedPropertyChanges("OwnedNode.Parent.CaseValue");
             }
@@ -1945,7 +1942,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
                             }
                             else
                             {
-                                step.AddReplaceParameterAssignment(new RealTimeSequenceCallParameterAssignment(reqParam.Identifier, (DataResource)reqParam.DefaultValue));
+                                step.AddReplaceParameterAssignment(new RealTimeSequenceCallParameterAssignment(reqParam.Identifier, reqParam.DefaultValue));
                             }
                         }
                     }
