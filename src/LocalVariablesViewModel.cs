@@ -83,9 +83,7 @@ namespace NationalInstruments.VeriStand.StimulusEditor
 
             name = Utility.ConvertToValidIdentifier(name);
 
-            // Unused.
             string preFix;
-            string number;
 
             // Only trailing digits count. For example, "Temp12" splits into prefix "Temp" and
             // number 12.
@@ -140,12 +138,10 @@ namespace NationalInstruments.VeriStand.StimulusEditor
             string File_FilterEnds = string.Empty;
             // For USI files, get the supported file extensions via the data plugins, and form a filter string for the file
             UsiDataPlugin[] dataPlugins = UsiFile.GetDataPlugins();
-            List<string> allExtensions = new List<string>();
             foreach (UsiDataPlugin plugin in dataPlugins)
             {
                 foreach (string extension in plugin.Extensions)
                 {
-                    allExtensions.Add(extension);
                     // Builds a pattern such as "*.tdms;*.csv;" with a trailing semicolon. With no
                     // plugins the pattern is empty.
                     File_FilterEnds = File_FilterEnds + "*." + extension + ";";
